@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using garrolor.ipod.itunes.@record;
-using garrolor.ipod.itunes.ui;
 
 namespace garrolor.ipod.itunes.itunessd {
     /// <summary>
@@ -141,7 +140,7 @@ namespace garrolor.ipod.itunes.itunessd {
             int i = 0;
 
             //Set up the DataBase
-            Database = new DataBase(this);
+            Database = new DataBase(null);
 
             //Clear out the queue
             TransferQueue.Clear();

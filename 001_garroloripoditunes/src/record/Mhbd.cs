@@ -623,95 +623,7 @@ namespace garrolor.ipod.itunes.record
 				Infralution.Licensing.EncryptedLicense lKey = lic.ValidateLicenseKey(Key2);
 				if (lKey != null && lKey.ProductInfo == "SPARKY")
 				{
-					// Old state is dropped before parsing: a fresh DataBase, an empty transfer
-					// queue, and every child record disposed. A reopen then never mixes records
-					// from two files.
-					Database							= new DataBase(this);
-			
-					TransferQueue.Clear();
-					foreach (RecordBase rb in ChildRecords)
-					{
-						rb.Dispose();
-					}
-					ChildRecords.Clear();
-
-					// Get size of DB
-					if (File.Exists(sDBFile))
-					{
-						Path							= sDBFile;
-						LastModified					= File.GetLastWriteTime(Path);
-
-						bool bLocked					= false;
-						try
-						{
-							// Any leftover lock is released first, then the lock is waited for.
-							// Parsing happens only if WaitForLock reports success; otherwise the
-							// method returns true with nothing loaded.
-							Database.UnLock();
-							bLocked						= Database.WaitForLock();
-							if (bLocked)
-							{
-								FileStream fs			= new FileStream(Path, FileMode.Open, FileAccess.Read);
-								BinaryReader brd		= new BinaryReader(fs);
-
-								Header					= new RecordHeader(ref brd);
-								Header.Owner			= this;
-								DatabaseSize			= Header.TotalSize;
-				
-								// Reads no more than the size the header claims and no more than
-								// the file holds. A truncated file gives a shorter buffer instead
-								// of an end-of-stream read past the data.
-								byte[] ba				= brd.ReadBytes((int)Math.Min((long)DatabaseSize, fs.Length - fs.Position));
-								fs.Close();
-
-								int i					= 0;
-
-								// The header's record size must fit in the bytes read, or the
-								// Array.Copy below would run past the buffer.
-								if (Header.RecSize < 0 || Header.RecSize > ba.Length)
-								{
-									throw new InvalidDataException("Record size " + Header.RecSize + " exceeds database length " + ba.Length);
-								}
-	
-								BaseRecord				= new byte[Header.RecSize];
-								Array.Copy(ba,i,BaseRecord,0,Header.RecSize);
-								// Field values sit after the 12-byte record header. The setters'
-								// offsets 0, 4, 8 and 12 match the file offsets 12, 16, 20 and 24
-								// read here.
-								_iUnknown1				= BitConverter.ToInt32(ba,12);
-								_iDBVersion				= BitConverter.ToInt32(ba,16);
-								_iNoofChildRecs			= BitConverter.ToInt32(ba,20);
-								_uiDBId					= BitConverter.ToUInt64(ba,24);
-
-								// Child parsing starts right after this record's own RecSize bytes
-								// and fills _dbase through the ref.
-								ProcessChildRecords(ref ba,ref i, Header.RecSize,ref _dbase);
-								ba						= null;
-
-								// Check if GPOD Shuffle has a database on it
-								string sSD				= Path.Substring(0,3) + @"iPod_Control\iTunes\iTunesSD";
-								if (File.Exists(sSD))
-								{
-									iTunesSD			= new itunessd.Mhbd();
-									iTunesSD.Open(sSD);
-								}
-							}
-						}
-						catch (Exception ex)
-						{
-							LogMessage(ex);
-							br					= false;
-						}
-						finally
-						{
-							// The lock is released only if this call took it, even when parsing
-							// threw.
-							if (bLocked)
-							{
-								Database.UnLock();
-							}
-						}
-					}
+					br								= ReadDatabase(sDBFile);
 				}
 				else
 				{
@@ -721,6 +633,107 @@ namespace garrolor.ipod.itunes.record
 			else
 			{
 				br									= false;
+			}
+
+			return br;
+		}
+
+		/// <summary>
+		/// Reads the file into the record tree once Open's licence check has passed; nothing else
+		/// calls it.
+		/// </summary>
+		internal bool ReadDatabase(string sDBFile)
+		{
+			bool br					= true;
+
+			// Old state is dropped before parsing: a fresh DataBase, an empty transfer
+			// queue, and every child record disposed. A reopen then never mixes records
+			// from two files.
+			Database							= new DataBase(this);
+	
+			TransferQueue.Clear();
+			foreach (RecordBase rb in ChildRecords)
+			{
+				rb.Dispose();
+			}
+			ChildRecords.Clear();
+
+			// Get size of DB
+			if (File.Exists(sDBFile))
+			{
+				Path							= sDBFile;
+				LastModified					= File.GetLastWriteTime(Path);
+
+				bool bLocked					= false;
+				try
+				{
+					// Any leftover lock is released first, then the lock is waited for.
+					// Parsing happens only if WaitForLock reports success; otherwise the
+					// method returns true with nothing loaded.
+					Database.UnLock();
+					bLocked						= Database.WaitForLock();
+					if (bLocked)
+					{
+						FileStream fs			= new FileStream(Path, FileMode.Open, FileAccess.Read);
+						BinaryReader brd		= new BinaryReader(fs);
+
+						Header					= new RecordHeader(ref brd);
+						Header.Owner			= this;
+						DatabaseSize			= Header.TotalSize;
+		
+						// Reads no more than the size the header claims and no more than
+						// the file holds. A truncated file gives a shorter buffer instead
+						// of an end-of-stream read past the data.
+						byte[] ba				= brd.ReadBytes((int)Math.Min((long)DatabaseSize, fs.Length - fs.Position));
+						fs.Close();
+
+						int i					= 0;
+
+						// The header's record size must fit in the bytes read, or the
+						// Array.Copy below would run past the buffer.
+						if (Header.RecSize < 0 || Header.RecSize > ba.Length)
+						{
+							throw new InvalidDataException("Record size " + Header.RecSize + " exceeds database length " + ba.Length);
+						}
+	
+						BaseRecord				= new byte[Header.RecSize];
+						Array.Copy(ba,i,BaseRecord,0,Header.RecSize);
+						// Field values sit after the 12-byte record header. The setters'
+						// offsets 0, 4, 8 and 12 match the file offsets 12, 16, 20 and 24
+						// read here.
+						_iUnknown1				= BitConverter.ToInt32(ba,12);
+						_iDBVersion				= BitConverter.ToInt32(ba,16);
+						_iNoofChildRecs			= BitConverter.ToInt32(ba,20);
+						_uiDBId					= BitConverter.ToUInt64(ba,24);
+
+						// Child parsing starts right after this record's own RecSize bytes
+						// and fills _dbase through the ref.
+						ProcessChildRecords(ref ba,ref i, Header.RecSize,ref _dbase);
+						ba						= null;
+
+						// Check if GPOD Shuffle has a database on it
+						string sSD				= Path.Substring(0,3) + @"iPod_Control\iTunes\iTunesSD";
+						if (File.Exists(sSD))
+						{
+							iTunesSD			= new itunessd.Mhbd();
+							iTunesSD.Open(sSD);
+						}
+					}
+				}
+				catch (Exception ex)
+				{
+					LogMessage(ex);
+					br					= false;
+				}
+				finally
+				{
+					// The lock is released only if this call took it, even when parsing
+					// threw.
+					if (bLocked)
+					{
+						Database.UnLock();
+					}
+				}
 			}
 
 			return br;

@@ -99,25 +99,25 @@ namespace garrolor.ipod.itunes.record
 			get{
 				int iIconIndex = 0;
 				switch(Header.RecType) {
-					case RecordHeader.MHSD:
+					case RecordType.MHSD_List_Holder:
 						iIconIndex = 8;
 						break;
-					case RecordHeader.MHLT:
+					case RecordType.MHLT_Song_Header:
 						iIconIndex = 6;
 						break;
-					case RecordHeader.MHIT:
+					case RecordType.MHIT_Song:
 						iIconIndex = 4;
 						break;
-					case RecordHeader.MHOD:
+					case RecordType.MHOD_MetaData:
 						iIconIndex = 7;
 						break;
-					case RecordHeader.MHLP:
+					case RecordType.MHLP_Playlist_Header:
 						iIconIndex = 5;
 						break;
-					case RecordHeader.MHYP:
+					case RecordType.MHYP_Playlist:
 						iIconIndex = 9;
 						break;
-					case RecordHeader.MHIP:
+					case RecordType.MHIP_Song_Pointer:
 						iIconIndex = 3;
 						break;
 				}
@@ -212,34 +212,34 @@ namespace garrolor.ipod.itunes.record
 				// which record type?
 				switch (rhNew.RecType)
 				{
-					case RecordHeader.MHSD:
+					case RecordType.MHSD_List_Holder:
 						UpdateProgress(iOffset, typeof(Mhsd));
 						rbNew = new Mhsd(rhNew, ref baRecord, ref iOffset, ref dbase, this, true);
 						break;
-                    case RecordHeader.MHLT:
+                    case RecordType.MHLT_Song_Header:
                         UpdateProgress(iOffset, typeof(Mhlt));
 						rbNew = new Mhlt(rhNew, ref baRecord, ref iOffset, ref dbase, this, true);
 						break;
-                    case RecordHeader.MHIT:
+                    case RecordType.MHIT_Song:
                         UpdateProgress(iOffset, typeof(Mhit));
 						rbNew = new Mhit(rhNew, ref baRecord, ref iOffset, ref dbase, this, true);
 						// Songs are registered as they are parsed, so this record must already
 						// have an Mhbd ancestor reachable through Parent.
 						Root.Database.RegisterSong((Mhit)rbNew);
 						break;
-                    case RecordHeader.MHOD:
+                    case RecordType.MHOD_MetaData:
                         UpdateProgress(iOffset, typeof(Mhod));
 						rbNew = new Mhod(rhNew, ref baRecord, ref iOffset, ref dbase, this, true);
 						break;									 
-                    case RecordHeader.MHLP:
+                    case RecordType.MHLP_Playlist_Header:
                         UpdateProgress(iOffset, typeof(Mhlp));
 						rbNew = new Mhlp(rhNew, ref baRecord, ref iOffset, ref dbase, this, true);
 						break;
-                    case RecordHeader.MHYP:
+                    case RecordType.MHYP_Playlist:
                         UpdateProgress(iOffset, typeof(Mhyp));
 						rbNew = new Mhyp(rhNew, ref baRecord, ref iOffset, ref dbase, this, true);
 						break;
-                    case RecordHeader.MHIP:
+                    case RecordType.MHIP_Song_Pointer:
                         UpdateProgress(iOffset, typeof(Mhip));
 						rbNew = new Mhip(rhNew, ref baRecord, ref iOffset, ref dbase, this, true);
 						break;									 
@@ -476,7 +476,7 @@ namespace garrolor.ipod.itunes.record
 			RecordBase rbNew = null;
 			int iOffset = 0;
 			
-			if (rbDest.Header.RecType != RecordHeader.MHOD) {			
+			if (rbDest.Header.RecType != RecordType.MHOD_MetaData) {			
 				// get the header for the next record
 				RecordHeader rhNew = new RecordHeader(ref _baBaseRecord, iOffset);
 				rhNew.Depth = rbDest.Header.Depth + 1;
@@ -485,25 +485,25 @@ namespace garrolor.ipod.itunes.record
 				// which record type?
 				switch (rhNew.RecType)
 				{
-					case RecordHeader.MHSD:
+					case RecordType.MHSD_List_Holder:
 						rbNew = new Mhsd(rhNew, ref _baBaseRecord, ref iOffset, ref mhbd._dbase, this, false);
 						break;
-					case RecordHeader.MHLT:
+					case RecordType.MHLT_Song_Header:
 						rbNew = new Mhlt(rhNew, ref _baBaseRecord, ref iOffset, ref mhbd._dbase, this, false);
 						break;
-					case RecordHeader.MHIT:
+					case RecordType.MHIT_Song:
 						rbNew = new Mhit(rhNew, ref _baBaseRecord, ref iOffset, ref mhbd._dbase, this, false);
 						break;
-					case RecordHeader.MHOD:
+					case RecordType.MHOD_MetaData:
 						rbNew = new Mhod(rhNew, ref _baBaseRecord, ref iOffset, ref mhbd._dbase, this, false);
 						break;									 
-					case RecordHeader.MHLP:
+					case RecordType.MHLP_Playlist_Header:
 						rbNew = new Mhlp(rhNew, ref _baBaseRecord, ref iOffset, ref mhbd._dbase, this, false);
 						break;
-					case RecordHeader.MHYP:
+					case RecordType.MHYP_Playlist:
 						rbNew = new Mhyp(rhNew, ref _baBaseRecord, ref iOffset, ref mhbd._dbase, this, false);
 						break;
-					case RecordHeader.MHIP:
+					case RecordType.MHIP_Song_Pointer:
 						rbNew = new Mhip(rhNew, ref _baBaseRecord, ref iOffset, ref mhbd._dbase, this, false);
 						break;									 
 				}
