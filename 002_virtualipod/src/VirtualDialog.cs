@@ -328,7 +328,7 @@ namespace virtualipod
 							// shows as "1.50". The first value is the folder name with its parent
 							// path removed.
 							object []o= new object[]{				// size (GB)
-								sCurr.Replace(System.IO.Path.GetDirectoryName(sCurr) +"\\", ""), dLengthGB.ToString("C").Replace("$", ""), mhbd.Database.Songs.Count,
+								System.IO.Path.GetFileName(sCurr), dLengthGB.ToString("C").Replace("$", ""), mhbd.Database.Songs.Count,
 								itunesdb.LastWriteTime,				// Updated
 								itunesdb.CreationTime				// Created
 							};

@@ -3,6 +3,10 @@ namespace garrolor.ipod.itunes.@record {
         public Constants() {
 
         }
+        /// <summary>
+        /// Folder below a drive root that holds the virtual copies, one folder each.
+        /// </summary>
+        public const string PATH_VPODS = "vPods";
         public class FileNames {
             /// <summary>
             /// These are relative to the device root and use Windows backslashes, so they are
