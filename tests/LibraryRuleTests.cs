@@ -133,5 +133,23 @@ namespace tests
 				Assert.False(new Sd.Mhbd().Open(ip.SdPath));
 			}
 		}
+
+		[Fact]
+		public void ReadDatabase_KeepsEveryPlaylistBesideItsHeaderPastTwelve()
+		{
+			using (LibraryIpod ip = new LibraryIpod())
+			{
+				Mhbd db = ip.Build(0);
+				for (int n = 0; n < 12; n++)
+				{
+					db.AddPlaylist("List " + n);
+				}
+				foreach (Mhsd lists in ip.Read().SongLists)
+				{
+					Assert.Equal(14, lists.GetChildCount(typeof(Mhyp)));
+					Assert.Equal("iPod", lists.MasterPlaylist.Title);
+				}
+			}
+		}
 	}
 }

@@ -51,6 +51,9 @@ namespace garrolor.ipod.itunes.record
 						
 			//Obtain DWORD values from base record
 			_iNumberOfPlaylists = Header.TotalSize;
+			// The header's total-size slot holds the count, so the playlists that follow are not
+			// children of this record.
+			Header.TotalSize = Header.RecSize;
 			if (bProcessChildren)
 			{
 				ProcessChildRecords(ref baRecord, ref iOffset, Header.RecSize, ref dbase);
