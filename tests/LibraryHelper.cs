@@ -19,9 +19,13 @@ namespace tests
 		public string SdPath { get { return DbPath.Replace("iTunesDB", "iTunesSD"); } }
 		public string LockPath { get { return DbPath.Replace("iTunesDB", "iTunesLock"); } }
 
-		public LibraryIpod()
+		public LibraryIpod() : this(Path.GetTempPath() + "vipodtest" + Guid.NewGuid().ToString("N"))
 		{
-			Folder = Path.GetTempPath() + "vipodtest" + Guid.NewGuid().ToString("N");
+		}
+
+		public LibraryIpod(string folder)
+		{
+			Folder = folder;
 			DbPath = Folder + @"\iPod_Control\iTunes\iTunesDB";
 			Directory.CreateDirectory(Folder + @"\iPod_Control\iTunes");
 		}

@@ -1068,8 +1068,9 @@ namespace virtualipod.UserControls
 
         private void ipodGrid_AfterRowActivate(object sender, System.EventArgs e)
         {
-            // The stored index is what RefreshGrid uses to reactivate a row after rebinding.
-            ActiveIndex = ipodGrid.ActiveRow.Index;
+            // The stored index is what RefreshGrid uses to reactivate a row after rebinding; it
+            // counts from 1 there, so that 0 means no row.
+            ActiveIndex = ipodGrid.ActiveRow.Index + 1;
         }
 
         private void miSelectAll_Click(object sender, System.EventArgs e)
