@@ -67,7 +67,7 @@ namespace tests
 				Assert.Equal(songs, idx.Songs.Cast<Mhit>());
 				Assert.Same(songs[1], idx.SongsById[1]);
 				Assert.Same(songs[1], idx.SongsByDbId[2UL]);
-				Assert.Same(songs[2], idx.SongsByFile[songs[2].PhysicalPath]);
+				Assert.Same(songs[2], idx.SongsByFile[Path.GetFullPath(songs[2].PhysicalPath)]);
 				Assert.True(File.Exists(songs[2].PhysicalPath));
 				Assert.True(idx.SongExists(songs[2].HashKey));
 				Assert.Equal(new[] { a.HashKey }, idx.DuplicateSongsByHash.Cast<string>());
@@ -176,7 +176,7 @@ namespace tests
 				Assert.Equal("Other 2", mhDestSong.Title);
 				Assert.StartsWith(dst.Folder, mhDestSong.PhysicalPath);
 				Assert.Equal(File.ReadAllBytes(mhSong.PhysicalPath), File.ReadAllBytes(mhDestSong.PhysicalPath));
-				Assert.Same(mhDestSong, mDest.Database.SongsByFile[mhDestSong.PhysicalPath]);
+				Assert.Same(mhDestSong, mDest.Database.SongsByFile[Path.GetFullPath(mhDestSong.PhysicalPath)]);
 				Assert.Same(mhDestSong, mDest.Database.SongsByDbId[1UL]);
 				Assert.True(mDest.Database.SongExists(mhSong.HashKey));
 				foreach (Mhsd lists in mDest.SongLists)
@@ -205,7 +205,7 @@ namespace tests
 
 				Assert.False(File.Exists(file));
 				Assert.False(db.Database.SongsById.ContainsKey(0));
-				Assert.False(db.Database.SongsByFile.ContainsKey(file));
+				Assert.False(db.Database.SongsByFile.ContainsKey(Path.GetFullPath(file)));
 				Assert.False(db.Database.SongExists(song.HashKey));
 				Assert.Single(db.Database.SongGrid);
 				Assert.DoesNotContain(db.Database.Playlists.Cast<Mhyp>().SelectMany(p => p.SongPointers), p => p.SongID == 0);

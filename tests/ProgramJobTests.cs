@@ -86,5 +86,279 @@ namespace tests
 				Assert.Equal(3, ipc.ipodGrid.Rows.Count);
 			}
 		}
+
+		/// <summary>
+		/// A player with two songs in "Mix", and a virtual copy with an empty playlist "Fav".
+		/// </summary>
+		private static void TwoDevices(ProgramWindow w, out LibraryIpod player, out LibraryIpod vpod)
+		{
+			player = w.Ipod(true);
+			w.AddDevice(player, player.Build(2, "Mix"));
+			vpod = w.Ipod(false);
+			w.AddDevice(vpod, vpod.Build(0, "Fav"));
+		}
+
+		private static Mhit SongTitled(Mhbd db, string sTitle)
+		{
+			return db.Database.Songs.Cast<Mhit>().SingleOrDefault(s => s.Title == sTitle);
+		}
+
+		[Fact]
+		public void Transfer_CopiesSongsAndPlaylistsToTheOtherSide()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				LibraryIpod player, vpod;
+				TwoDevices(w, out player, out vpod);
+				ipodControl ipcLeft = w.Songs(true);
+				ipodControl ipcRight = w.Songs(false);
+
+				// Song 1 to the virtual copy's songs, Song 2 into its playlist "Fav".
+				ipcLeft.ipodGrid.Rows[0].Selected = true;
+				w.Main.TransferRight();
+				uint uiFav = vpod.Read().Database.Playlists.Cast<Mhyp>().First(p => p.Title == "Fav").PlaylistID;
+				ipcRight.PlaylistID = uiFav;
+				ipcLeft.ipodGrid.Selected.Rows.Clear();
+				ipcLeft.ipodGrid.Rows[1].Selected = true;
+				w.Main.TransferRight();
+				w.Dequeue();
+
+				Mhbd back = vpod.Read();
+				Mhit song1 = SongTitled(back, "Song 1");
+				Mhit song2 = SongTitled(back, "Song 2");
+				Assert.True(File.Exists(song1.PhysicalPath));
+				Assert.StartsWith(vpod.Folder, song1.PhysicalPath);
+				Assert.Equal(File.ReadAllBytes(SongTitled(player.Read(), "Song 1").PhysicalPath), File.ReadAllBytes(song1.PhysicalPath));
+				foreach (Mhsd lists in back.SongLists)
+				{
+					Assert.Equal(2, lists.MasterPlaylist.NumberOfSongs);
+				}
+				Assert.Equal(new int[] { song2.UniqueSongId }, back.Database.GetPlaylistById(uiFav).SongPointers.Select(p => p.SongID).ToArray());
+				Assert.Contains("Updated \"iPod\" Successfully", w.Status);
+
+				// The whole playlist "Mix": a new playlist on the right, its songs reused.
+				ProgramWindow.Select(w.ShowPlaylists(true).lvPlaylists, "Mix (2)");
+				w.ShowPlaylists(false);
+				w.Main.TransferRight();
+				w.Dequeue();
+
+				back = vpod.Read();
+				Assert.Equal(2, back.Database.Songs.Count);
+				Mhyp mix = back.Database.Playlists.Cast<Mhyp>().First(p => p.Title == "Mix");
+				Assert.Equal(2, mix.NumberOfSongs);
+			}
+		}
+
+		[Fact]
+		public void Delete_RemovesSongsPlaylistEntriesAndPlaylists()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				LibraryIpod ip = w.Ipod(true);
+				Mhbd db = ip.Build(3, "Mix");
+				uint uiOld = db.AddPlaylist("Old");
+				db.Database.GetPlaylistById(uiOld).AddSongPointer(SongTitled(db, "Song 3").UniqueSongId);
+				Assert.True(db.Save());
+				db = ip.Read();
+				w.AddDevice(ip, db);
+				string sFile1 = SongTitled(db, "Song 1").PhysicalPath;
+				string sFile3 = SongTitled(db, "Song 3").PhysicalPath;
+				ipodControl ipc = w.Songs(true);
+
+				// Song 1 from the iPod (Del, confirmed); Song 2 from "Mix" only.
+				ipc.ipodGrid.Rows.Cast<UltraGridRow>().Single(r => Cell(r, "Title") == "Song 1").Selected = true;
+				using (ProgramWindow.Answer(ProgramWindow.Ok))
+				{
+					ProgramWindow.Key(ipc, Keys.Delete);
+				}
+				ipc.PlaylistID = db.Database.Playlists.Cast<Mhyp>().First(p => p.Title == "Mix").PlaylistID;
+				ipc.RefreshGrid();
+				ipc.ipodGrid.Rows.Cast<UltraGridRow>().Single(r => Cell(r, "Title") == "Song 2").Selected = true;
+				ProgramWindow.Key(ipc, Keys.Delete);
+
+				// "Old" with its songs, confirmed; then "Mix" alone.
+				playlistControl plc = w.ShowPlaylists(true);
+				ProgramWindow.Select(plc.lvPlaylists, "Old (1)");
+				using (ProgramWindow.Answer(ProgramWindow.Ok))
+				{
+					ProgramWindow.Click(plc, "miPhysicalDelete_Click");
+				}
+				ProgramWindow.Select(plc.lvPlaylists, "Mix (3)");
+				ProgramWindow.Click(plc, "miDeletePlaylist_Click");
+
+				// A player is offered a backup before its database changes.
+				using (ProgramWindow.Answer(ProgramWindow.Ok))
+				{
+					w.Dequeue();
+				}
+
+				Mhbd back = ip.Read();
+				Assert.Equal(new string[] { "Song 2" }, back.Database.Songs.Cast<Mhit>().Select(s => s.Title).ToArray());
+				Assert.Equal(new string[] { "iPod" }, back.Database.Playlists.Cast<Mhyp>().Select(p => p.Title).Distinct().ToArray());
+				Assert.False(File.Exists(sFile1));
+				Assert.False(File.Exists(sFile3));
+				Assert.True(File.Exists(SongTitled(back, "Song 2").PhysicalPath));
+				Assert.True(File.Exists(ip.DbPath + ".bak"));
+			}
+		}
+
+		[Fact]
+		public void NewPlaylist_IsAddedAndRenamed()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				LibraryIpod player, vpod;
+				TwoDevices(w, out player, out vpod);
+				playlistControl plc = w.ShowPlaylists(false);
+
+				ProgramWindow.Select(plc.lvPlaylists, " Add New Playlist");
+				using (ProgramWindow.Answer(ProgramWindow.Name("Road")))
+				{
+					ProgramWindow.Click(plc, "lvPlaylists_DoubleClick");
+				}
+				plc.RefreshViewer();
+				ProgramWindow.Select(plc.lvPlaylists, "Road (0)");
+				using (ProgramWindow.Answer(ProgramWindow.Name("Trip")))
+				{
+					ProgramWindow.Click(plc, "miEditName_Click");
+				}
+
+				// Songs dropped on the list with nothing selected go to a new playlist, named here.
+				plc.lvPlaylists.SelectedItems.Clear();
+				w.Songs(true).ipodGrid.Rows[0].Selected = true;
+				using (ProgramWindow.Answer(ProgramWindow.Name("Drop")))
+				{
+					plc.PerformTransfer(w.Songs(true).ipodGrid);
+				}
+				w.Dequeue();
+
+				Mhbd back = vpod.Read();
+				Assert.Equal(new string[] { "Drop", "Fav", "Trip" },
+					back.SongLists[0].GetByType(typeof(Mhyp)).Cast<Mhyp>().Skip(1).Select(p => p.Title).OrderBy(t => t).ToArray());
+				Mhyp drop = back.Database.Playlists.Cast<Mhyp>().First(p => p.Title == "Drop");
+				Assert.Equal(SongTitled(back, "Song 1").UniqueSongId, drop.SongPointers.Single().SongID);
+			}
+		}
+
+		[Fact]
+		public void Find_DuplicateUnlinkedAndUniqueSongs()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				LibraryIpod player = w.Ipod(true);
+				Mhbd db = player.CreateDatabase();
+				Mhit gone = player.AddSong(db, "Same", "X", 2000, 1000);
+				player.AddSong(db, "Same", "X", 2000, 1000);
+				player.AddSong(db, "Other", "Y", 3000, 1000);
+				Assert.True(db.Save());
+				w.AddDevice(player, player.Read());
+				LibraryIpod vpod = w.Ipod(false);
+				Mhbd dbv = vpod.CreateDatabase();
+				vpod.AddSong(dbv, "Other", "Y", 3000, 1000);
+				Assert.True(dbv.Save());
+				w.AddDevice(vpod, vpod.Read());
+				ipodControl ipc = w.Songs(true);
+
+				ProgramWindow.Click(ipc, "miDuplicates_Click");
+				Assert.Equal(1, ipc.ipodGrid.Rows.Count);
+				Assert.StartsWith("Duplicate Songs (1)  -  ", ipc.ipodGrid.Text);
+
+				ProgramWindow.Click(ipc, "miUnique_Click");
+				Assert.Equal(new string[] { "Same", "Same" }, Column(ipc, "Title"));
+				Assert.StartsWith("Unique Songs (2)  -  ", ipc.ipodGrid.Text);
+
+				// One song without its file and one file without its song; freeing the space
+				// deletes the file and queues the song's removal.
+				File.Delete(gone.PhysicalPath);
+				string sOrphan = player.Folder + @"\iPod_Control\Music\F00\ORPHAN.mp3";
+				File.WriteAllBytes(sOrphan, new byte[2048]);
+				using (ProgramWindow.Answer(ProgramWindow.Ok))
+				{
+					ProgramWindow.Click(ipc, "miUnlinked_Click");
+				}
+				Assert.False(File.Exists(sOrphan));
+				Assert.Equal(2, Directory.GetFiles(player.Folder + @"\iPod_Control\Music\F00").Length);
+				Mhbd.SongDeletionRequest sdr = (Mhbd.SongDeletionRequest)w.Main.GetLeftIPodControl().GetDatabase().TransferQueue.Dequeue();
+				Assert.Equal(gone.UniqueSongId, sdr.SongID);
+			}
+		}
+
+		[Fact]
+		public void Select_AllSimilarAndByTyping()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				LibraryIpod ip = w.Ipod(true);
+				Mhbd db = ip.CreateDatabase();
+				ip.AddSong(db, "One", "Abba", 2000, 1000);
+				ip.AddSong(db, "Two", "Abba", 2001, 1000);
+				ip.AddSong(db, "Three", "Yes", 2002, 1000);
+				Assert.True(db.Save());
+				w.AddDevice(ip, ip.Read());
+				ipodControl ipc = w.Songs(true);
+
+				ProgramWindow.Key(ipc, Keys.Control | Keys.A);
+				Assert.Equal(3, ipc.ipodGrid.Selected.Rows.Count);
+				Assert.Equal("3 Songs Selected", w.Status);
+
+				// Typing "y" finds the first artist starting with it.
+				ProgramWindow.Key(ipc, Keys.Y);
+				Assert.Equal("Yes", Cell(ipc.ipodGrid.ActiveRow, "Artist"));
+				Assert.Equal(1, ipc.ipodGrid.Selected.Rows.Count);
+
+				ipc.ipodGrid.Rows[0].Activate();
+				ProgramWindow.Key(ipc, Keys.Control | Keys.Shift | Keys.A);
+				Assert.Equal(new string[] { "Abba", "Abba" }, ipc.ipodGrid.Selected.Rows.Cast<UltraGridRow>().Select(r => Cell(r, "Artist")).ToArray());
+				Assert.Equal("2 Songs Selected Matching\n\"Abba\"", w.Status);
+			}
+		}
+
+		[Fact]
+		public void BackupThenRestore_BringsTheDatabaseBack()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				LibraryIpod ip = w.Ipod(true);
+				Mhbd db = ip.Build(1);
+				w.AddDevice(ip, db);
+				byte[] baSaved = File.ReadAllBytes(ip.DbPath);
+
+				ProgramWindow.Click(w.Songs(true), "pbBackup_Click");
+				db.AddPlaylist("Later");
+				Assert.NotEqual(baSaved, File.ReadAllBytes(ip.DbPath));
+				using (ProgramWindow.Answer(ProgramWindow.Ok))
+				{
+					ProgramWindow.Click(w.Songs(true), "pbRestore_Click");
+				}
+
+				Assert.Equal(baSaved, File.ReadAllBytes(ip.DbPath));
+				Assert.Equal("Restore Completed Successfully", w.Status);
+				Assert.True(db.IsDirty);
+			}
+		}
+
+		[Fact]
+		public void OutsideChange_IsNoticedAndRetainingQueuesASave()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				LibraryIpod ip = w.Ipod(true);
+				Mhbd db = ip.Build(1);
+				w.AddDevice(ip, db);
+				File.SetLastWriteTime(ip.DbPath, DateTime.Now.AddMinutes(1));
+
+				System.Threading.Thread t = new System.Threading.Thread(delegate() { ProgramWindow.Call(w.Main, "updateChecker"); });
+				t.IsBackground = true;
+				string sTitle = null;
+				using (ProgramWindow.Answer(delegate(Form f) { sTitle = f.Text; ProgramWindow.Ok(f); }))
+				{
+					t.Start();
+					ProgramWindow.Pump(delegate { return db.TransferQueue.Count > 0; });
+				}
+				t.Abort();
+				Assert.Equal("Modification Alert!", sTitle);
+				Assert.IsType<Mhbd.SaveRequest>(db.TransferQueue.Peek());
+			}
+		}
 	}
 }

@@ -358,9 +358,9 @@ namespace garrolor.ipod.itunes.@record {
             //Update song hash ids
             SongsById.Remove(itSong.UniqueSongId);
             SongsById.Add(itSong.UniqueSongId, itSong);
-            //Update song file ids
-            SongsByFile.Remove(itSong.PhysicalPath);
-            SongsByFile.Add(itSong.PhysicalPath, itSong);
+            //Update song file ids, keyed by the full path as the file system lists it
+            SongsByFile.Remove(Path.GetFullPath(itSong.PhysicalPath));
+            SongsByFile.Add(Path.GetFullPath(itSong.PhysicalPath), itSong);
             //Update song hash keys
             if (SongsByHash.Contains(itSong.HashKey) && !DuplicateSongsByHash.Contains(itSong.HashKey)) {
                 DuplicateSongsByHash.Add(itSong.HashKey);
@@ -388,7 +388,7 @@ namespace garrolor.ipod.itunes.@record {
                 }
             }
             SongsById.Remove(itSong.UniqueSongId);
-            SongsByFile.Remove(itSong.PhysicalPath);
+            SongsByFile.Remove(Path.GetFullPath(itSong.PhysicalPath));
             SongsByHash.Remove(itSong.HashKey);
             SongsByDbId.Remove(itSong.DBId);
             Songs.Remove(itSong);
