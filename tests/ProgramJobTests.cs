@@ -360,5 +360,34 @@ namespace tests
 				Assert.IsType<Mhbd.SaveRequest>(db.TransferQueue.Peek());
 			}
 		}
+
+		[Fact]
+		public void Transfer_StopsPastTheEvaluationLimit()
+		{
+			// The counter file is named from the program's version.
+			string sFile = "virtualipod_eval_" + typeof(virtualipod.main).Assembly
+				.GetCustomAttributes(typeof(System.Reflection.AssemblyInformationalVersionAttribute), false).Cast<System.Reflection.AssemblyInformationalVersionAttribute>().Single().InformationalVersion.Substring(0, 5).Replace(".", "_") + ".txt";
+			string sSaved = virtualipod.Utils.IsoStorage.getValue("TransferCount", sFile);
+			try
+			{
+				virtualipod.Utils.IsoStorage.writeValue("TransferCount", "100", sFile);
+				using (ProgramWindow w = new ProgramWindow())
+				{
+					LibraryIpod player, vpod;
+					TwoDevices(w, out player, out vpod);
+					ProgramWindow.Field<Timer>(w.Main, "tmLicense").Enabled = true;
+					ProgramWindow.Key(w.Songs(true), Keys.Control | Keys.A);
+					w.Main.TransferRight();
+					w.Dequeue();
+
+					Assert.Equal(new string[] { "Song 1" }, vpod.Read().Database.Songs.Cast<Mhit>().Select(s => s.Title).ToArray());
+					Assert.Equal("101", virtualipod.Utils.IsoStorage.getValue("TransferCount", sFile));
+				}
+			}
+			finally
+			{
+				virtualipod.Utils.IsoStorage.writeValue("TransferCount", sSaved, sFile);
+			}
+		}
 	}
 }
