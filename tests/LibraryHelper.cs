@@ -32,10 +32,10 @@ namespace tests
 
 		/// <summary>
 		/// An empty database, saved: a song list (type 1) with its song header, and two playlist
-		/// containers (types 2 and 3), each with a playlist header and the master playlist "iPod"
-		/// that Mhsd.AddSong points every new song from.
+		/// containers (types 2 and 3), each with a playlist header and the master playlist (unless
+		/// null) that Mhsd.AddSong points every new song from.
 		/// </summary>
-		public Mhbd CreateDatabase()
+		public Mhbd CreateDatabase(string master = "iPod")
 		{
 			Mhbd db = new Mhbd();
 			db.Path = DbPath;
@@ -50,7 +50,10 @@ namespace tests
 				mhlp.Parent = lists;
 				lists.AddRecord(mhlp);
 			}
-			db.AddPlaylist("iPod");
+			if (master != null)
+			{
+				db.AddPlaylist(master);
+			}
 			return db;
 		}
 
@@ -66,10 +69,6 @@ namespace tests
 			File.WriteAllBytes(Folder + @"\iPod_Control\Music\F00\" + name, Mp3(sizeBytes));
 
 			Mhit song = new Mhit(db.MasterList);
-			// new Mhit(parent) writes a 244-byte song record but declares a 60-byte header, which
-			// ReadDatabase cannot parse back; declare the length it writes, as iTunes does.
-			song.Header.RecSize = song.BaseRecord.Length;
-			song.Header.UpdateBaseHeader();
 			song.Title = title;
 			song.Artist = artist;
 			song.WhereOnIPod = ":iPod_Control:Music:F00:" + name;

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -8,7 +9,7 @@ using Sd = garrolor.ipod.itunes.itunessd;
 namespace tests
 {
 	/// <summary>
-	/// One test for each job the program asks of the library (L1 to L7).
+	/// One test for each job the program asks of the library (L1 to L8).
 	/// </summary>
 	public class LibraryJobTests
 	{
@@ -139,7 +140,8 @@ namespace tests
 				Mhsd first = db.SongLists[0];
 				Mhyp gym = db.Database.GetPlaylistById(4);
 
-				db.DeletePlaylist(2u);
+				Assert.True(db.DeletePlaylist(2u));
+				Assert.False(db.DeletePlaylist(2u));
 				Assert.Null(db.Database.GetPlaylistById(2));
 				Assert.DoesNotContain(db.SongLists[1].ChildRecords.OfType<Mhyp>(), p => p.PlaylistID == 2);
 				Assert.True(db.DeletePlaylist("ROAD"));
@@ -286,6 +288,41 @@ namespace tests
 				Assert.Contains(shuffle, t => t.Text == "FileName = " + sdSong.FileName && (string)t.Tag == "FileName");
 				Assert.StartsWith("/iPod_Control/Music/F00/", sdSong.FileName);
 			}
+		}
+
+		[Fact]
+		public void AddSongFromValues_IsSavedAndReadBackAsGiven()
+		{
+			using (LibraryIpod ip = new LibraryIpod())
+			{
+				Mhbd db = ip.CreateDatabase();
+				DateTime modified = new DateTime(2024, 12, 25, 18, 30, 5), played = new DateTime(2024, 12, 31, 23, 59, 59);
+				DateTime added = new DateTime(2024, 12, 1, 8, 0, 0), never = db.FromMacDate(0);
+				Mhit a = null, b = null;
+				Assert.True(db.MasterList.SongHeader.AddSong(0, 7, true, 0, 80, modified, 4000000, 215000, 3, 12, 2024, 256, 44100, 90,
+					10, 200000, 1234, 9, played, 1, 2, 5, added, 500, 70UL, false, 60, 120, ref a));
+				// One-byte fields set afterwards keep the fields beside them.
+				a.Compilation = 1;
+				a.Checked = true;
+				a.RememberPlaybackPos = true;
+				a.SkipWhenShuffling = true;
+				Assert.True(db.MasterList.SongHeader.AddSong(0, 8, false, 0, 0, added, 3000, 1000, 1, 1, 1999, 128, 22050, 0,
+					0, 0, 0, 0, never, 0, 0, 0, added, 0, 71UL, false, 0, 0, ref b));
+				Assert.True(db.Save());
+
+				Mhit[] back = ip.Read().Database.Songs.Cast<Mhit>().ToArray();
+				Assert.Equal(new object[] { 7, true, (byte)1, (byte)80, modified, 4000000, 215000, 3, 12, 2024, 256, (ushort)44100, 90,
+					10, 200000, 1234, 9, 9, played, 1, 2, 5, added, 500, 70UL, true, 60, (short)120, true, true }, Values(back[0]));
+				Assert.Equal(new object[] { 8, false, added, never, added, 71UL, false }, Values(back[1]).Where((v, i) => new[] { 0, 1, 4, 18, 22, 24, 25 }.Contains(i)));
+			}
+		}
+
+		private static object[] Values(Mhit s)
+		{
+			return new object[] { s.UniqueSongId, s.Visible, s.Compilation, s.Rating, s.LastModified, s.FileSizeBytes, s.SongLength, s.Track,
+				s.Songs, s.Year, s.BitRate, s.SampleRate, s.Volume, s.StartTime, s.StopTime, s.SoundCheck, s.PlayCount, s.PlayCount2,
+				s.LastPlayed, s.CDNumber, s.CDs, s.UserId, s.DateAdded, s.Bookmark, s.DBId, s.Checked, s.AppRating, s.BPM,
+				s.SkipWhenShuffling, s.RememberPlaybackPos };
 		}
 
 		private static TreeNode[] Properties(System.Action<TreeNode> list)

@@ -54,13 +54,14 @@ namespace tests
 		public void MacDates_CountSecondsFrom1904()
 		{
 			RecordBase rb = new RecordBase();
-			DateTime when = new DateTime(2006, 3, 4, 5, 6, 7);
+			DateTime when = new DateTime(2024, 12, 25, 5, 6, 7);
 
 			Assert.Equal(new DateTime(1904, 1, 1), rb.FromMacDate(0));
 			Assert.Equal(new DateTime(1970, 1, 1), rb.FromMacDate(2082844800));
 			Assert.Equal(2082844800u, rb.ToMacDate(new DateTime(1970, 1, 1)));
 			Assert.Equal(0u, rb.ToMacDate(DateTime.MinValue));
 			Assert.Equal(when, rb.FromMacDate(rb.ToMacDate(when)));
+			Assert.Equal(0u, rb.ToMacDate(rb.FromMacDate(0)));
 		}
 
 		[Fact]
@@ -115,10 +116,19 @@ namespace tests
 		}
 
 		[Fact]
-		public void ShuffleOpen_ReadsNothingFromAMissingFile_AndRefusesACutOne()
+		public void Open_ReadsNothingFromAMissingShuffleFile_AndRefusesCutFiles()
 		{
 			using (LibraryIpod ip = new LibraryIpod())
 			{
+				ip.Build(0);
+				byte[] db = File.ReadAllBytes(ip.DbPath);
+				BitConverter.GetBytes(db.Length + 1).CopyTo(db, 4);
+				File.WriteAllBytes(ip.DbPath, db);
+				Assert.False(new Mhbd().ReadDatabase(ip.DbPath));
+				Assert.False(File.Exists(ip.LockPath));
+				File.WriteAllBytes(ip.DbPath, new byte[] { 0x6D, 0x68, 0x62, 0x64, 0 });
+				Assert.False(new Mhbd().ReadDatabase(ip.DbPath));
+
 				Sd.Mhbd sd = new Sd.Mhbd();
 				Assert.True(sd.Open(ip.SdPath));
 				Assert.Empty(sd.ChildRecords);
@@ -135,10 +145,15 @@ namespace tests
 		}
 
 		[Fact]
-		public void ReadDatabase_KeepsEveryPlaylistBesideItsHeaderPastTwelve()
+		public void ReadDatabase_CountsNoSongsOrPlaylistsInNewHeaders_AndKeepsEveryPlaylistPastTwelve()
 		{
 			using (LibraryIpod ip = new LibraryIpod())
 			{
+				Assert.True(ip.CreateDatabase(null).Save());
+				Mhbd empty = ip.Read();
+				Assert.Equal(0, empty.MasterList.SongHeader.NumberOfSongs);
+				Assert.Equal(0, empty.SongLists[0].PlaylistHeader.NumberOfPlaylists);
+
 				Mhbd db = ip.Build(0);
 				for (int n = 0; n < 12; n++)
 				{

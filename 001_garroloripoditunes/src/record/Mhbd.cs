@@ -894,7 +894,7 @@ namespace garrolor.ipod.itunes.record
 				Mhyp yp					=(Mhyp)Database.Playlists[i];
 				if (yp.PlaylistID == uiPlaylistID)
 				{
-					DeletePlaylist(yp);
+					br					= DeletePlaylist(yp);
 				}
 			}
 
@@ -1016,9 +1016,9 @@ namespace garrolor.ipod.itunes.record
 
 		public void LogMessage(Exception ex)
 		{
-			// Requires CurrentType to be set, so this is meant for errors raised during parsing.
-			// It records the offset and percentage reached.
-			string msg				= DateTime.Now.ToString("u").Replace("Z","") + " (Offset: " + CurrentOffset + ", Type: " + CurrentType.ToString() + ", %Complete: " + CurrentProgress +  ")" + "\nMessage: " + ex.Message + "\nStack Trace:\n" + ex.StackTrace + "\n----------------------------------------------------------------------------------------------\n";
+			// It records the offset, type and percentage reached; the type is empty before the
+			// first record.
+			string msg				= DateTime.Now.ToString("u").Replace("Z","") + " (Offset: " + CurrentOffset + ", Type: " + CurrentType + ", %Complete: " + CurrentProgress +  ")" + "\nMessage: " + ex.Message + "\nStack Trace:\n" + ex.StackTrace + "\n----------------------------------------------------------------------------------------------\n";
 			LogMessage(msg);
 		}
 

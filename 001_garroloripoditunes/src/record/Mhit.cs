@@ -156,9 +156,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{ 
 				_iCompilation = (byte)value;
-				// The value is widened to short before being written. So a 2-byte write lands at
-				// offset 18 and also reaches offset 19, where Rating is kept.
-				UpdateBaseRecord( (short) _iCompilation, 18);
+				UpdateBaseRecord( (sbyte) _iCompilation, 18);
 			}
 		}
 		public byte Rating
@@ -167,20 +165,16 @@ namespace garrolor.ipod.itunes.record
 			set
 			{ 
 				_iRating = (byte)value;
-				// This write at offset 19 is 2 bytes wide, so it also reaches offset 20, which
-				// LastModified reads as its low byte.
-				UpdateBaseRecord( (short) _iRating, 19);
+				UpdateBaseRecord( (sbyte) _iRating, 19);
 			}
 		}
 		public DateTime DateAdded
 		{
-			// The getter reads _uiDateAdded. The parsing constructor fills that field from offset
-			// 92, while this setter writes it at offset 20, so the two offsets disagree.
 			get{return FromMacDate(_uiDateAdded);}
 			set
 			{ 
 				_uiDateAdded = this.ToMacDate( value );
-				UpdateBaseRecord(_uiDateAdded, 20);
+				UpdateBaseRecord(_uiDateAdded, 92);
 			}
 		}
 		public int FileSizeBytes
@@ -340,13 +334,11 @@ namespace garrolor.ipod.itunes.record
 		}
 		public DateTime LastModified
 		{
-			// The getter reads _uiLastModified. The parser fills it from offset 20, while this
-			// setter writes offset 92.
 			get{return FromMacDate(_uiLastModified);}
 			set
 			{ 
 				_uiLastModified = this.ToMacDate( value );
-				UpdateBaseRecord(_uiLastModified, 92);
+				UpdateBaseRecord(_uiLastModified, 20);
 			}
 		}
 		public int Bookmark
@@ -374,9 +366,7 @@ namespace garrolor.ipod.itunes.record
 			get{ return (_iChecked != 1 ? false : true);	}
 			// The first byte of the 4-byte little-endian int is the 0 or 1 value itself.
 			set {	_iChecked =  BitConverter.GetBytes(value ? 1 : 0)[0];
-					// This is a 2-byte write at offset 108, so it also reaches offset 109, where
-					// AppRating is kept.
-					UpdateBaseRecord((short)_iChecked, 108); }
+					UpdateBaseRecord((sbyte)_iChecked, 108); }
 		}
 		public int AppRating
 		{
@@ -505,23 +495,20 @@ namespace garrolor.ipod.itunes.record
 			set
 			{ 
 				_iFlag1 = (byte) value;
-				// Each flag byte is written as a short. Setting one of offsets 152 to 155
-				// therefore also reaches the next byte, and writing Flag4 at 155 reaches offset
-				// 156.
-				UpdateBaseRecord((short) _iFlag1, 152);
+				UpdateBaseRecord((sbyte) _iFlag1, 152);
 			}
 		}
 		public bool SkipWhenShuffling
 		{
 			get{ return ( _iSkipShuffle != 1 ? false : true);	}
 			set {	_iSkipShuffle =  BitConverter.GetBytes( value ? 1 : 0)[0];
-					UpdateBaseRecord((short)_iSkipShuffle, 153); }
+					UpdateBaseRecord((sbyte)_iSkipShuffle, 153); }
 		}
 		public bool RememberPlaybackPos
 		{
 			get{ return ( _iRememberPos != 1 ? false : true);	}
 			set {	_iRememberPos =  BitConverter.GetBytes(value ? 1 : 0)[0];
-					UpdateBaseRecord((short)_iRememberPos, 154); }
+					UpdateBaseRecord((sbyte)_iRememberPos, 154); }
 		}
 		public byte Flag4
 		{
@@ -529,7 +516,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{ 
 				_iFlag4 = value;
-				UpdateBaseRecord((short) _iFlag4, 155);
+				UpdateBaseRecord((sbyte) _iFlag4, 155);
 			}
 		}
 		public ulong DBId2
@@ -836,19 +823,17 @@ namespace garrolor.ipod.itunes.record
 		/// <param name="rbParent"></param>
 		public Mhit(RecordBase rbParent) : base()
 		{
-			// A new 60-byte header is built in a 244-byte buffer: 12 header bytes plus the body
-			// offsets 0 to 231 used by the setters.
+			// A new 244-byte record: 12 header bytes plus the body offsets 0 to 231 used by the
+			// setters.
 			Header			= new RecordHeader();
 			Header.Owner	= this;
 			Header.RecType	= "mhit";
-			Header.RecSize	= 60;
+			Header.RecSize	= 244;
 			Header.TotalSize = Header.RecSize;
 			Header.Depth	= rbParent.Header.Depth + 1;
 										
 			BaseRecord		= new Byte[244];
 												
-			// Only the first RecSize (60) bytes are zeroed here. The rest of the buffer starts as
-			// zero because it is newly allocated.
 			Encoding.ASCII.GetBytes(new string('\0', Header.RecSize), 0, Header.RecSize, BaseRecord, 0);
 												
 			// The header bytes are written before the setters run, and each setter then fills its

@@ -37,9 +37,9 @@ namespace garrolor.ipod.itunes.record
 						
 			BaseRecord = new Byte[Header.RecSize];
 			System.Text.Encoding.ASCII.GetBytes(new string( '\0', Header.RecSize), 0, Header.RecSize, BaseRecord, 0);
-			// For a new record the count is set before the header is written.
-			NumberOfPlaylists = 0;
 			Header.UpdateBaseHeader();
+			// For a new record the count is set after the header is written, over its total size.
+			NumberOfPlaylists = 0;
 		}
 		
 		public Mhlp(RecordHeader rhHeader, ref Byte[] baRecord, ref int iOffset, ref DataBase dbase, RecordBase rbParent, bool bProcessChildren) : base()

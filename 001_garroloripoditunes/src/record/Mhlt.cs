@@ -50,10 +50,10 @@ namespace garrolor.ipod.itunes.record
 			// Fills the new record with zero bytes so that unset fields read back as zero.
 			Encoding.ASCII.GetBytes(new String('\0',Header.RecSize),0,Header.RecSize,BaseRecord,0);
 			
-			// Set after BaseRecord exists, because the setter writes into it.
-			this.NumberOfSongs = 0;	
-
 			Header.UpdateBaseHeader();
+
+			// Set after the header is written, because both write the bytes at offset 8.
+			this.NumberOfSongs = 0;	
 		}
 
         /// <summary>

@@ -421,11 +421,11 @@ namespace garrolor.ipod.itunes.record
         }
 		
         /// <summary>
-        /// The value is widened to short, so two bytes are written, not one.
+        /// Writes the one byte of the value.
         /// </summary>
         public bool UpdateBaseRecord(sbyte sbValue, int iOffset, bool bFromHeaderEnd) {
             bool bRetVal = true;
-			byte[] baTemp = BitConverter.GetBytes((short)sbValue);
+			byte[] baTemp = new byte[] { (byte)sbValue };
             if (bFromHeaderEnd) {
                 Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
             } else {
@@ -548,11 +548,8 @@ namespace garrolor.ipod.itunes.record
 			// Year 1 covers DateTime.MinValue, which maps to 0.
 			if (dtDate.Year > 1)
 			{				
-				// Shifting back 1969 years moves 1970-01-01 to 0001-01-01, so the tick count
-				// becomes seconds since 1970; 1970-01-01 yields 0 + 2082844800. Years 2 to 1969
-				// make AddYears throw.
-				dtDate = dtDate.AddYears(-1969);
-				long seconds = (dtDate.Ticks / TimeSpan.TicksPerSecond);
+				// Seconds since 1970-01-01; 1970-01-01 yields 0 + 2082844800.
+				long seconds = (dtDate.Ticks / TimeSpan.TicksPerSecond) - (new DateTime(1970,1,1).Ticks / TimeSpan.TicksPerSecond);
 				long intermediateresult = seconds + UTCAdj;
 
 				// Throws OverflowException when the result is outside the uint range.
