@@ -313,7 +313,9 @@ namespace tests
 				Mhit[] back = ip.Read().Database.Songs.Cast<Mhit>().ToArray();
 				Assert.Equal(new object[] { 7, true, (byte)1, (byte)80, modified, 4000000, 215000, 3, 12, 2024, 256, (ushort)44100, 90,
 					10, 200000, 1234, 9, 9, played, 1, 2, 5, added, 500, 70UL, true, 60, (short)120, true, true }, Values(back[0]));
-				Assert.Equal(new object[] { 8, false, added, never, added, 71UL, false }, Values(back[1]).Where((v, i) => new[] { 0, 1, 4, 18, 22, 24, 25 }.Contains(i)));
+				Mhit second = back[1];
+				Assert.Equal(new object[] { 8, false, added, never, added, 71UL, false },
+					new object[] { second.UniqueSongId, second.Visible, second.LastModified, second.LastPlayed, second.DateAdded, second.DBId, second.Checked });
 			}
 		}
 
