@@ -126,6 +126,15 @@ namespace tests
 				Assert.Empty(road.SongPointers);
 				Assert.Equal(0, road.NumberOfSongs);
 				Assert.Empty(back.Database.PlaylistGrid);
+
+				// A playlist made from a title and song ids, or from song pointers.
+				Mhlp header = back.SongLists[0].PlaylistHeader;
+				Mhyp gym = new Mhyp("Gym", new[] { 0, 1 }, header);
+				Assert.Equal("Gym", gym.Title);
+				Assert.Equal(new[] { 0, 1 }, gym.SongPointers.Select(p => p.SongID));
+				Mhyp run = new Mhyp("Run", new System.Collections.ArrayList { new Mhip(header) }, header);
+				Assert.Equal("Run", run.Title);
+				Assert.Equal(0, Assert.Single(run.SongPointers).SongID);
 			}
 		}
 
@@ -249,8 +258,10 @@ namespace tests
 				foreach (string name in new[] { "A", "B" })
 				{
 					Sd.Mhit song = new Sd.Mhit();
+					Assert.Null(song.Root);
 					song.Parent = sd;
 					song.FileName = "/iPod_Control/Music/F00/" + name + ".mp3";
+					Assert.True(song.UpdateBaseRecord((sbyte)1, 557));
 					Assert.True(sd.AddSong(song));
 				}
 				Assert.True(sd.Save());
@@ -264,7 +275,9 @@ namespace tests
 
 				Sd.Mhbd again = ip.OpenShuffleDatabase();
 				Assert.Equal(1, again.ChildRecordCount);
-				Assert.Equal("/iPod_Control/Music/F00/B.mp3", ((Sd.Mhit)Assert.Single(again.ChildRecords)).FileName);
+				Sd.Mhit left = (Sd.Mhit)Assert.Single(again.ChildRecords);
+				Assert.Equal("/iPod_Control/Music/F00/B.mp3", left.FileName);
+				Assert.True(left.UnknownFlag);
 			}
 		}
 
@@ -281,6 +294,7 @@ namespace tests
 				// A getter that throws (no root to find the path from) is left out.
 				TreeNode[] detached = Properties(n => new Mhit(db.MasterList).PropertyNodes(n));
 				Assert.Contains(detached, t => t.Text == "UniqueSongId = 0");
+				Assert.Contains(detached, t => t.Text == "Root = ");
 				Assert.DoesNotContain(detached, t => t.Text.StartsWith("PhysicalPath"));
 
 				Sd.Mhit sdSong = (Sd.Mhit)db.iTunesSD.ChildRecords[0];
@@ -306,6 +320,7 @@ namespace tests
 				a.Checked = true;
 				a.RememberPlaybackPos = true;
 				a.SkipWhenShuffling = true;
+				a.AppRating = 60;
 				Assert.True(db.MasterList.SongHeader.AddSong(0, 8, false, 0, 0, added, 3000, 1000, 1, 1, 1999, 128, 22050, 0,
 					0, 0, 0, 0, never, 0, 0, 0, added, 0, 71UL, false, 0, 0, ref b));
 				Assert.True(db.Save());

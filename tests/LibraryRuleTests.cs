@@ -26,7 +26,7 @@ namespace tests
 				song.Rating = 60;
 
 				Mhit.GridData row = db.Database.GetSongGridData(song);
-				Assert.Equal(2d, row.Size);
+				Assert.Equal(3071 / 1024d, row.Size);
 				Assert.Equal("1 hr 2 mins 5 secs", row.Length);
 				Assert.Equal(3, row.Rating);
 
@@ -35,6 +35,7 @@ namespace tests
 				Assert.Equal("Mix", listRow.PLNAME);
 				Assert.Equal("Song 1", listRow.Title);
 				Assert.Equal(3, listRow.Rating);
+				Assert.True(db.Database.GetPlaylistById(2).RemoveSongPointer(99));
 			}
 		}
 
@@ -65,7 +66,7 @@ namespace tests
 		}
 
 		[Fact]
-		public void MetaData_IsStoredTwoBytesACharacter_ReplacedInPlace_AndSizedUpTheTree()
+		public void MetaData_IsStoredTwoBytesACharacter_ReplacedInPlace_AndSizedUpTheTree_AndSmartFlagsTakeOneByte()
 		{
 			using (LibraryIpod ip = new LibraryIpod())
 			{
@@ -76,7 +77,11 @@ namespace tests
 				Assert.Equal(44, title.Header.TotalSize);
 
 				song.Title = "Abc";
-				song.Album = "Z";
+				song.Album = "Zoë ő";
+				Mhod spl;
+				db.SongLists[0].MasterPlaylist.AddMetaData(Mhod.Types.SPL_SMART_PLAYLIST_DATA, "", out spl);
+				spl.SPL_DATA_CheckRules = true;
+				spl.SPL_DATA_LiveUpdate = true;
 
 				Assert.Same(title, song.ChildRecords.OfType<Mhod>().Single(m => m.Type == Mhod.Types.TITLE));
 				Assert.Equal(6, title.LengthBytes);
@@ -85,9 +90,12 @@ namespace tests
 				Assert.Equal(song.Header.ActualSize, song.Header.TotalSize);
 				Assert.Equal(db.Header.ActualSize, db.Header.TotalSize);
 				Assert.True(db.Save());
-				Mhit back = (Mhit)ip.Read().Database.Songs[0];
+				Mhbd read = ip.Read();
+				Mhit back = (Mhit)read.Database.Songs[0];
 				Assert.Equal("Abc", back.Title);
-				Assert.Equal("Z", back.Album);
+				Assert.Equal("Zoë ő", back.Album);
+				spl = read.SongLists[0].MasterPlaylist.ChildRecords.OfType<Mhod>().Single(m => m.Type == Mhod.Types.SPL_SMART_PLAYLIST_DATA);
+				Assert.True(spl.SPL_DATA_CheckRules && spl.SPL_DATA_LiveUpdate);
 				Assert.Equal(4, back.NoofMhodRecs);
 			}
 		}

@@ -160,11 +160,12 @@ namespace garrolor.ipod.itunes.itunessd {
                 LastModified = File.GetLastWriteTime(Path);
 
                 try {
-                    FileStream fsSD = new FileStream(Path, FileMode.Open, FileAccess.Read);
-
-                    //Read the contents of the sd in
-                    byte[] baByte = ReadAllBytes(fsSD);
-                    fsSD.Close();
+                    byte[] baByte;
+                    using (FileStream fsSD = new FileStream(Path, FileMode.Open, FileAccess.Read)) {
+                        //Read the contents of the sd in
+                        baByte = ReadAllBytes(fsSD);
+                        fsSD.Close();
+                    }
 
                     //Determine the chunklength
                     Array.Copy(baByte, 0, _baNumSongs, 0, 3);
@@ -262,13 +263,14 @@ namespace garrolor.ipod.itunes.itunessd {
                 try {
                     // FileMode.Create truncates an existing file, so a save that fails part way
                     // can leave a shortened database.
-                    fsMemory = new FileStream(sDBFile, FileMode.Create, FileAccess.Write);
-                    bwaMemWriter = new BinaryWriter(fsMemory);
+                    using (fsMemory = new FileStream(sDBFile, FileMode.Create, FileAccess.Write)) {
+                        bwaMemWriter = new BinaryWriter(fsMemory);
 
-                    bStatus = Save(ref bwaMemWriter);
+                        bStatus = Save(ref bwaMemWriter);
 
-                    //Close and clean up
-                    fsMemory.Close();
+                        //Close and clean up
+                        fsMemory.Close();
+                    }
                     // This reads the time from Path, not sDBFile, so saving to another file
                     // records the time of the file that was opened.
                     LastModified = File.GetLastWriteTime(this.Path);

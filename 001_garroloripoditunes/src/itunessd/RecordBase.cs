@@ -225,8 +225,8 @@ namespace garrolor.ipod.itunes.itunessd
 		public bool UpdateBaseRecord(sbyte sbValue, int iOffset)
 		{
 			bool bReturn = true;
-			// The sbyte is widened to short, so two bytes are written, not one: -1 writes FF FF.
-			byte[] bBytes = BitConverter.GetBytes((short)sbValue);
+			// Writes the one byte of the value.
+			byte[] bBytes = new byte[] { (byte)sbValue };
 			Array.Copy(bBytes, 0, this.BaseRecord, iOffset, bBytes.Length);
 			return bReturn;
 		}
@@ -382,9 +382,9 @@ namespace garrolor.ipod.itunes.itunessd
 		private Mhbd GetRoot()
 		{
 			RecordBase rbSearch = this;
-			// Walks Parent links until an Mhbd is found. The 10000-step cap ends the walk on a
-			// cyclic parent chain, which then gives null.
-			for (int iCount = 0; !(rbSearch is Mhbd) && iCount < 10000; rbSearch = rbSearch.Parent, iCount++);
+			// Walks Parent links until an Mhbd is found. A chain that ends without one, or the
+			// 10000-step cap on a cyclic parent chain, gives null.
+			for (int iCount = 0; rbSearch != null && !(rbSearch is Mhbd) && iCount < 10000; rbSearch = rbSearch.Parent, iCount++);
 
 			if (rbSearch is Mhbd)
 				return ((Mhbd)rbSearch);

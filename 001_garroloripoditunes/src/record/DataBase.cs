@@ -389,17 +389,23 @@ namespace garrolor.ipod.itunes.@record {
             }
             SongsById.Remove(itSong.UniqueSongId);
             SongsByFile.Remove(Path.GetFullPath(itSong.PhysicalPath));
-            SongsByHash.Remove(itSong.HashKey);
             SongsByDbId.Remove(itSong.DBId);
             Songs.Remove(itSong);
+            // The hash stays listed while another song still has it; only a duplicated hash can
+            // have one.
+            if (!DuplicateSongsByHash.Contains(itSong.HashKey) || GetSongByHash(itSong.HashKey) == null) {
+                SongsByHash.Remove(itSong.HashKey);
+            }
             return bRet;
         }
         public bool RegisterPlaylistSong(Mhip ipSongPointer) {
             bool bRet = true;         
             Mhyp.GridData gridData = GetPlaylistGridData(ipSongPointer);
 
-            // The grid data may be null when the song is not registered, and it is added anyway.
-            PlaylistGrid.Add(gridData);
+            // The grid data is null when the song is not registered, and then no row is added.
+            if (gridData != null) {
+                PlaylistGrid.Add(gridData);
+            }
             return bRet;
         }
         public bool DeRegisterPlaylistSong(Mhip ipSongPointer, bool bAllPlaylists) {

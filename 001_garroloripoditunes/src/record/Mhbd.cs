@@ -674,18 +674,21 @@ namespace garrolor.ipod.itunes.record
 					bLocked						= Database.WaitForLock();
 					if (bLocked)
 					{
-						FileStream fs			= new FileStream(Path, FileMode.Open, FileAccess.Read);
-						BinaryReader brd		= new BinaryReader(fs);
+						byte[] ba;
+						using (FileStream fs	= new FileStream(Path, FileMode.Open, FileAccess.Read))
+						{
+							BinaryReader brd	= new BinaryReader(fs);
 
-						Header					= new RecordHeader(ref brd);
-						Header.Owner			= this;
-						DatabaseSize			= Header.TotalSize;
+							Header				= new RecordHeader(ref brd);
+							Header.Owner		= this;
+							DatabaseSize		= Header.TotalSize;
 		
-						// Reads no more than the size the header claims and no more than
-						// the file holds. A truncated file gives a shorter buffer instead
-						// of an end-of-stream read past the data.
-						byte[] ba				= brd.ReadBytes((int)Math.Min((long)DatabaseSize, fs.Length - fs.Position));
-						fs.Close();
+							// Reads no more than the size the header claims and no more than
+							// the file holds. A truncated file gives a shorter buffer instead
+							// of an end-of-stream read past the data.
+							ba					= brd.ReadBytes((int)Math.Min((long)DatabaseSize, fs.Length - fs.Position));
+							fs.Close();
+						}
 
 						int i					= 0;
 
@@ -757,11 +760,13 @@ namespace garrolor.ipod.itunes.record
 					{
 						// FileMode.Create truncates any existing file, so a failure partway
 						// through leaves a partial database on disk.
-						FileStream fs	= new FileStream(sDBFile, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-						BinaryWriter bw	= new BinaryWriter(fs);
+						using (FileStream fs = new FileStream(sDBFile, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+						{
+							BinaryWriter bw	= new BinaryWriter(fs);
 
-						bSaved			= Save(ref bw);
-						fs.Close();
+							bSaved		= Save(ref bw);
+							fs.Close();
+						}
 						// The timestamp is read from Path, not from sDBFile. They match only when
 						// saving to the opened file.
 						LastModified	= File.GetLastWriteTime(Path);

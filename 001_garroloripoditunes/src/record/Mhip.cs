@@ -59,8 +59,8 @@ namespace garrolor.ipod.itunes.record
 			int i					= iOffset + 12;
 
 			// Checked before copying, so a corrupt size throws InvalidDataException instead of an
-			// out-of-range copy.
-			if (Header.RecSize < 0 || iOffset < 0 || Header.RecSize > baRecord.Length - iOffset)
+			// out-of-range copy, or of field reads past a record shorter than its 36 bytes.
+			if (Header.RecSize < 36 || iOffset < 0 || Header.RecSize > baRecord.Length - iOffset)
 			{
 				throw new InvalidDataException("mhip record size " + Header.RecSize + " at offset " + iOffset + " exceeds data length " + baRecord.Length);
 			}

@@ -107,6 +107,7 @@ namespace garrolor.ipod.itunes.record
 			get{return _iUniqueSongId;}
 			set
 			{ 
+				int iOldId = _iUniqueSongId;
 				_iUniqueSongId =  value; 
 				// Setting the id also writes it to the record at offset 4.
 				UpdateBaseRecord(_iUniqueSongId, 4);
@@ -114,9 +115,9 @@ namespace garrolor.ipod.itunes.record
 				// yet attached never reaches Root.Database.
 				if(this.Parent != null)
 				{
-					// The index is keyed by the new id. An entry stored under an earlier id is not
-					// removed here, so after a change of id the song can still be found under the
-					// old key.
+					// The index is keyed by the new id; this song's entry under its earlier id goes.
+					if (Root.Database.SongsById[iOldId] == this)
+						Root.Database.SongsById.Remove(iOldId);
 					Root.Database.SongsById.Remove(_iUniqueSongId);
 					Root.Database.SongsById.Add(_iUniqueSongId, this);
 				}
@@ -374,9 +375,8 @@ namespace garrolor.ipod.itunes.record
 			set
 			{ 
 				_iAppRating = value;
-				// The parser reads this as one byte at offset 109, but the setter writes a full
-				// int, which reaches through offset 112.
-				UpdateBaseRecord(value, 109);
+				// One byte at offset 109, as the parser reads it.
+				UpdateBaseRecord((sbyte)value, 109);
 			}
 		}
 		public short BPM
@@ -385,8 +385,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{ 
 				_iBPM = value;
-				// The BPM occupies offsets 110 and 111, which AppRating's 4-byte write also
-				// covers, so the order of the two setters decides which value survives.
+				// The BPM occupies offsets 110 and 111, just after AppRating's byte.
 				UpdateBaseRecord(value, 110);
 			}
 		}
@@ -1124,9 +1123,8 @@ namespace garrolor.ipod.itunes.record
 				_Album = sAlbum;
 				_Genre = sGenre;
 				_Composer = sComposer;
-				// Integer division happens before the conversion to double, so fractions are lost:
-				// 1536 bytes gives 1, not 1.5.
-				_Size = iSize / 1024; //bytes to kb
+				// 1536 bytes gives 1.5.
+				_Size = iSize / 1024d; //bytes to kb
 				_Length = DataBase.MSecToTimeString(iLength);
 				//stored rating to number of stars
 				_Rating = (iRating == 0 ? 0 : (int) iRating / 20);

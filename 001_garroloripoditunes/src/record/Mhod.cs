@@ -323,13 +323,12 @@ namespace garrolor.ipod.itunes.record
 				byte[] baTemp = new byte[iTotalSize];
 				Array.Copy(Encoding.ASCII.GetBytes(new String('\0',iTotalSize)),0,baTemp,0,iTotalSize);
 
-				// copy baserecord to pad it out.
-				Array.Copy( BaseRecord,0,baTemp,0,_iMhodRecSize );
+				// copy the header and fields of the baserecord to pad it out.
+				Array.Copy( BaseRecord,0,baTemp,0,_iMhodRecSize + 12 );
 
 				byte[] baString = new byte[_sData.Length];
-				// ASCII encoding keeps one byte per char, so the nulls added above stay in place
-				// as the high bytes.
-				Encoding.ASCII.GetBytes(_sData,0,_sData.Length,baString,0);
+				// Two bytes a character (UTF-16, low byte first), as long as the padded form.
+				Encoding.Unicode.GetBytes(Data,0,Data.Length,baString,0);
 				Array.Copy( baString,0, baTemp, _iMhodRecSize + 12, _sData.Length );
 
 				BaseRecord = baTemp;
@@ -345,13 +344,11 @@ namespace garrolor.ipod.itunes.record
 
 		public bool SPL_DATA_LiveUpdate
 		{
-			// Each flag takes one byte. It is written as a short, so the byte after it is also
-			// written as zero. Set the flags in rising offset order, or a later write will clear
-			// an earlier one.
+			// Each flag takes one byte and is written as one byte.
 			set
 			{
 				_iSPL_DATA_LiveUpdate = BitConverter.GetBytes(value == true ? 1 : 0)[0];
-				UpdateBaseRecord((short)_iSPL_DATA_LiveUpdate,12);
+				UpdateBaseRecord((sbyte)_iSPL_DATA_LiveUpdate,12);
 			}
 			get
 			{
@@ -366,7 +363,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{
 				_iSPL_DATA_CheckRules = BitConverter.GetBytes(value == true ? 1 : 0)[0];
-				UpdateBaseRecord((short)_iSPL_DATA_CheckRules,13);
+				UpdateBaseRecord((sbyte)_iSPL_DATA_CheckRules,13);
 			}
 			get
 			{
@@ -381,7 +378,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{
 				_iSPL_DATA_CheckLimits = BitConverter.GetBytes(value == true ? 1 : 0)[0];
-				UpdateBaseRecord((short)_iSPL_DATA_CheckLimits,14);
+				UpdateBaseRecord((sbyte)_iSPL_DATA_CheckLimits,14);
 			}
 			get
 			{
@@ -397,7 +394,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{
 				_iSPL_DATA_LimitType = value;
-				UpdateBaseRecord((short)_iSPL_DATA_LimitType,15);
+				UpdateBaseRecord((sbyte)_iSPL_DATA_LimitType,15);
 			}
 			get
 			{
@@ -410,7 +407,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{
 				_iSPL_DATA_LimitSort = value;
-				UpdateBaseRecord((short)_iSPL_DATA_LimitSort,16);
+				UpdateBaseRecord((sbyte)_iSPL_DATA_LimitSort,16);
 			}
 			get
 			{
@@ -439,7 +436,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{
 				_iSPL_DATA_MatchCheckOnly = BitConverter.GetBytes(value == true ? 1 : 0)[0];
-				UpdateBaseRecord((short)_iSPL_DATA_MatchCheckOnly,24);
+				UpdateBaseRecord((sbyte)_iSPL_DATA_MatchCheckOnly,24);
 			}
 			get
 			{
@@ -455,7 +452,7 @@ namespace garrolor.ipod.itunes.record
 			set
 			{
 				_iSPL_DATA_LimitSortOpposite = BitConverter.GetBytes(value == true ? 1 : 0)[0];
-				UpdateBaseRecord((short)_iSPL_DATA_LimitSortOpposite,25);
+				UpdateBaseRecord((sbyte)_iSPL_DATA_LimitSortOpposite,25);
 			}
 			get
 			{
@@ -665,7 +662,7 @@ namespace garrolor.ipod.itunes.record
 				this._sUnknown3 = BitConverter.ToInt32(baRecord,iDataOffset + 20);
 				this._sUnknown4 = BitConverter.ToInt32(baRecord,iDataOffset + 24);
 
-				this._sData = Encoding.ASCII.GetString(baRecord,iDataOffset + 28,LengthBytes);
+				this._sData = Encoding.Unicode.GetString(baRecord,iDataOffset + 28,LengthBytes);
 			}
 			else if( this.Type == Types.PODCAST_ENCL_URL || this.Type == Types.PODCAST_RSS_URL )
 			{

@@ -168,10 +168,9 @@ namespace garrolor.ipod.itunes.record
 				Header = new RecordHeader();
 				Header.Owner = this;
 				Header.RecType = "mhyp";
-				// RecSize is 36 here, smaller than the 108 used by the parent-only constructor;
-				// setters writing at offset 32 still fit because UpdateBaseRecord's offset is
-				// relative to the header.
-				Header.RecSize = 36;
+				// The same 108 bytes as the parent-only constructor, so the setters up to offset
+				// 32 past the header fit.
+				Header.RecSize = 108;
 				Header.TotalSize = Header.RecSize;
 				Header.Depth = lpParent.Header.Depth + 1;
 
@@ -181,9 +180,13 @@ namespace garrolor.ipod.itunes.record
 				Encoding.ASCII.GetBytes(emptyData, 0, Header.RecSize, BaseRecord, 0);
 				Header.UpdateBaseHeader();
 
+				// The playlist sits in the header's list container, which leads to the root that
+				// the song pointers register with; the title comes before them.
+				Parent = lpParent.Parent;
+				Title = sPlaylistTitle;
 				Mhip ipNew = null;
 				// Song pointers are added before the counts are set, so NumberOfSongs reflects the
-				// children actually attached; sPlaylistTitle is not used.
+				// children actually attached.
 				foreach(int iSongID in iaSongIds)
 				{
 					ipNew = null;
@@ -206,7 +209,7 @@ namespace garrolor.ipod.itunes.record
 				Header = new RecordHeader();
 				Header.Owner = this;
 				Header.RecType = "mhyp";
-				Header.RecSize = 36;
+				Header.RecSize = 108;
 				Header.TotalSize = Header.RecSize;
 				Header.Depth = lpParent.Header.Depth + 1;
 
@@ -216,6 +219,8 @@ namespace garrolor.ipod.itunes.record
 				Encoding.ASCII.GetBytes(emptyData, 0, Header.RecSize, BaseRecord, 0);
 				Header.UpdateBaseHeader();
 
+				Parent = lpParent.Parent;
+				Title = sPlaylistTitle;
 				// Every element must be an Mhip; any other type throws InvalidCastException in the
 				// foreach.
 				foreach (Mhip ipPointer in alMhipSongPointers)
@@ -245,6 +250,7 @@ namespace garrolor.ipod.itunes.record
 					bool bReturn = true;
 
 					Mhbd mbdRoot = Root;
+					ipSongPointer.Parent = this;
 					this.ChildRecords.Add(ipSongPointer);
 					this.NumberOfSongs = GetActualSongCount();
 					this.UpdateRecordSize();
@@ -384,9 +390,8 @@ namespace garrolor.ipod.itunes.record
 					_Album = sAlbum;
 					_Genre = sGenre;
 					_Composer = sComposer;
-					// Integer division runs before the conversion to double, so the fraction is
-					// dropped: 1536 bytes gives 1, not 1.5.
-					_Size = iSize / 1024;
+					// Kilobytes with their fraction: 1536 bytes gives 1.5.
+					_Size = iSize / 1024d;
 					_Length = DataBase.MSecToTimeString(iLength);
 					// A stored rating of 0 to 100 maps to 0 to 5 stars, for example 60 gives 3;
 					// remainders are dropped.

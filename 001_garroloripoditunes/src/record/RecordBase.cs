@@ -132,8 +132,8 @@ namespace garrolor.ipod.itunes.record
 			RecordBase rbParent = this;
 			int iCounter = 0;
 			// The step limit stops a cycle in the parent links from looping forever; it then
-			// returns null.
-			while (!(rbParent is Mhbd) && iCounter < 10000)
+			// returns null, as does a chain that ends without an Mhbd.
+			while (rbParent != null && !(rbParent is Mhbd) && iCounter < 10000)
 			{
 				rbParent = rbParent.Parent;
 				iCounter++;
