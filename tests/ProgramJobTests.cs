@@ -81,6 +81,11 @@ namespace tests
 				Assert.Equal(new string[] { "Song 1", "Song 2" }, Column(ipc, "Title").OrderBy(s => s).ToArray());
 				Assert.StartsWith("Mix (2 Songs)  -  iPod", ipc.ipodGrid.Text);
 
+				// Files dragged onto the playlist's grid are refused.
+				DragEventArgs dea = new DragEventArgs(new DataObject(DataFormats.FileDrop, new string[] { ip.DbPath }), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+				ProgramWindow.Call(ipc, "ipodGrid_DragEnter", ipc.ipodGrid, dea);
+				Assert.Equal(DragDropEffects.None, dea.Effect);
+
 				// F5 shows every song again.
 				ProgramWindow.Click(ipc, "miShowAll_Click");
 				Assert.Equal(3, ipc.ipodGrid.Rows.Count);

@@ -620,7 +620,7 @@ namespace virtualipod.UserControls
                 if ((uG.Parent.Tag as DeviceInfo).Drive != (Tag as DeviceInfo).Drive || e.Data.GetDataPresent("System.Windows.Forms.ListView") == true || _PlaylistID > 0)
                     e.Effect = DragDropEffects.Copy;
             }
-            else if (e.Data.GetDataPresent("System.Windows.Forms.ListView") == true || _PlaylistID > 0)
+            else if (e.Data.GetDataPresent("System.Windows.Forms.ListView") == true)
                 e.Effect = DragDropEffects.Copy;
 
         }
