@@ -302,6 +302,10 @@ namespace tests
 				w.AddDevice(ip, ip.Read());
 				ipodControl ipc = w.Songs(true);
 
+				// Before any row is active, Select Similar selects nothing.
+				ProgramWindow.Click(ipc, "miSimilarSongs_Click");
+				Assert.Equal(0, ipc.ipodGrid.Selected.Rows.Count);
+
 				ProgramWindow.Key(ipc, Keys.Control | Keys.A);
 				Assert.Equal(3, ipc.ipodGrid.Selected.Rows.Count);
 				Assert.Equal("3 Songs Selected", w.Status);

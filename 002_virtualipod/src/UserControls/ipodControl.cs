@@ -772,7 +772,9 @@ namespace virtualipod.UserControls
                     // stops at the first non-match after a match. Unsorted columns are scanned to
                     // the end.
                     bool bIsSorted = (ipodGrid.Rows.Count > 0 ? ipodGrid.Rows[0].Band.SortedColumns.Contains(ugc) : false);
-                    // An active row is required. The comparison is case-insensitive.
+                    // Without an active row nothing is selected. The comparison is case-insensitive.
+                    if (ipodGrid.ActiveRow == null)
+                        return;
                     string sCurrentValue = ipodGrid.ActiveRow.GetCellText(ugc);
                     string s = sCurrentValue.ToLower();
 
