@@ -1328,7 +1328,11 @@ namespace virtualipod.UserControls
                 else
                     _MainForm.infoPanel.SetStatus("This option compares an iPod and a vPod and\ndisplays songs which appear\non one but not the other.");
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                _MainForm.infoPanel.ResetProgress();
+                _MainForm.infoPanel.SetStatus("Unable to check for Unique Songs!");
+            }
         }
         #endregion
 
