@@ -1196,6 +1196,9 @@ namespace virtualipod.UserControls
             if (rk != null && ipodGrid.Selected.Rows.Count > 0)
                 bRetVal = true;
 
+            if (rk != null)
+                rk.Close();
+
 
             return bRetVal;
         }
@@ -1213,6 +1216,7 @@ namespace virtualipod.UserControls
                     // The player path is built from the Media Player registry entry. Any failure,
                     // including a missing song, is swallowed and false is returned.
                     string sPath = rk.GetValue("Installation Directory") as string;
+                    rk.Close();
                     sPath += ("\\wmplayer.exe");
 
 
@@ -1252,7 +1256,7 @@ namespace virtualipod.UserControls
                 SendMessage(ipodGrid.Handle, WM_LBUTTONUP, 0, p.Y * 0x10000 + p.X);
             }
 
-            miQueue.Enabled = (Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\MediaPlayer") != null && ipodGrid.Selected.Rows.Count > 0);
+            miQueue.Enabled = CanPlay();
         }
 
 
