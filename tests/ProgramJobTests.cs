@@ -332,6 +332,11 @@ namespace tests
 				w.AddDevice(ip, db);
 				byte[] baSaved = File.ReadAllBytes(ip.DbPath);
 
+				// While another program holds the lock (30 seconds), no backup is made.
+				File.WriteAllText(ip.LockPath, "");
+				Assert.False(virtualipod.Utils.Data.BackupDatabase(db, w.Main));
+				File.Delete(ip.LockPath);
+
 				ProgramWindow.Click(w.Songs(true), "pbBackup_Click");
 				db.AddPlaylist("Later");
 				Assert.NotEqual(baSaved, File.ReadAllBytes(ip.DbPath));

@@ -18,7 +18,8 @@ namespace virtualipod.Utils
 
 		/// <summary>
 		/// Copies the database to "&lt;path&gt;.bak" beside it. Returns false on a declined
-		/// overwrite, too little free space, a copy that does not appear, or any exception.
+		/// overwrite, too little free space, a lock that is not taken, a copy that does not
+		/// appear, or any exception.
 		/// </summary>
 		public static bool BackupDatabase(Mhbd iTunesDB, virtualipod.main MainForm)
 		{
@@ -77,6 +78,10 @@ namespace virtualipod.Utils
 								"FAILED!");
 							bBackup = false;
 						}
+					}
+					else
+					{
+						bBackup = false;
 					}
 				}
 				catch(Exception)
