@@ -151,6 +151,16 @@ namespace tests
 				Assert.Equal(2, back.Database.Songs.Count);
 				Mhyp mix = back.Database.Playlists.Cast<Mhyp>().First(p => p.Title == "Mix");
 				Assert.Equal(2, mix.NumberOfSongs);
+
+				// A song gone from the player by its turn is reported.
+				ipcRight.PerformTransfer(ipcLeft.ipodGrid);
+				Assert.True(ipcLeft.GetDatabase().DeleteSong(Convert.ToInt32(ipcLeft.ipodGrid.Selected.Rows[0].Cells["ID"].Value), false));
+				string sSaid = null;
+				using (ProgramWindow.Answer(delegate(Form f) { sSaid = f.Text; ProgramWindow.Ok(f); }))
+				{
+					w.Dequeue();
+				}
+				Assert.Equal("Alert", sSaid);
 			}
 		}
 

@@ -1221,8 +1221,8 @@ namespace virtualipod
 				
 		/// <summary>
 		/// Endless worker that empties each device's TransferQueue in order, then saves that device
-		/// once. It sleeps 100 ms between passes. Every exception is swallowed so the loop keeps
-		/// running.
+		/// once. It sleeps 100 ms between passes. A request that throws is reported; other
+		/// exceptions are swallowed so the loop keeps running.
 		/// </summary>
 		private void DequeuingThread()
 		{
@@ -1475,6 +1475,13 @@ namespace virtualipod
 								{
 									// This will occur if threads invoke on a queue
 									// that no longer contains any data
+								}
+								catch (Exception ex)
+								{
+									// The request that threw is already dequeued; the user is told,
+									// and what went before it is still saved below.
+									MessageDialog.ShowMessage("Alert",
+										"Problem encountered updating \"" + sDestName + "\"!\n\n" + ex.Message, this);
 								}
 								finally
 								{
