@@ -1999,19 +1999,19 @@ namespace virtualipod
 
 						if (dr == DialogResult.OK)
 						{
-							this.Refresh();
+							this.Invoke(new MethodInvoker(this.Refresh));
 							Application.DoEvents();
 
 							if (ITunes.iTunesClose() == false)
 							{
 								MessageDialog.ShowMessage("Unable to Close",
 									"Sorry, failed to close iTunes, please manually close iTunes and rerun Virtual iPod.", this);
-								this.Close();
+								this.Invoke(new MethodInvoker(this.Close));
 							}	
 						}
 						else
 						{
-							this.Close();
+							this.Invoke(new MethodInvoker(this.Close));
 						}
 					}
 
