@@ -2028,7 +2028,8 @@ namespace virtualipod
 		/// <summary>
 		/// Every 3 seconds, compares each database's recorded write time with the file's. The check
 		/// is skipped while a database is being saved or is locked. Answering OK queues a
-		/// SaveRequest, so this program's copy is written back over the outside change.
+		/// SaveRequest, so this program's copy is written back over the outside change; Cancel
+		/// reopens the database, as a restore does, so the outside change is shown.
 		/// </summary>
 		private void updateChecker()
 		{
@@ -2067,6 +2068,11 @@ namespace virtualipod
 									if (bRefresh)
 									{
 										iTunesDB.TransferQueue.Enqueue(new Mhbd.SaveRequest());
+									}
+									else
+									{
+										iTunesDB.Open(iTunesDB.Path);
+										iTunesDB.IsDirty = true;
 									}
 								}
 							}
