@@ -382,6 +382,21 @@ namespace tests
 				t.Abort();
 				Assert.Equal("Modification Alert!", sTitle);
 				Assert.IsType<Mhbd.SaveRequest>(db.TransferQueue.Peek());
+
+				// Unplugged, its tab and entry go on the window's thread.
+				bool bOffThread = true;
+				ProgramWindow.Field<Control>(w.Main, "tcLeft").ControlRemoved += delegate { bOffThread = w.Main.InvokeRequired; };
+				File.Delete(ip.DbPath);
+				t = new System.Threading.Thread(delegate() { ProgramWindow.Call(w.Main, "updateChecker"); });
+				t.IsBackground = true;
+				using (ProgramWindow.Answer(delegate(Form f) { sTitle = f.Text; ProgramWindow.Ok(f); }))
+				{
+					t.Start();
+					ProgramWindow.Pump(delegate { return sTitle == "Disconnection Alert"; });
+				}
+				t.Abort();
+				Assert.False(bOffThread);
+				Assert.Equal(0, w.Main.htDevices.Count);
 			}
 		}
 

@@ -2084,34 +2084,36 @@ namespace virtualipod
 							{
 								// locate and remove tabpage
 								string sDrive = iTunesDB.Path.Substring(0, iTunesDB.Path.ToLower().IndexOf("ipod_control"));
-		
-								foreach (Syncfusion.Windows.Forms.Tools.TabPageExt tabPage in tcLeft.TabPages)
-								{
-									if (tabPage.Tag != null)
-									{
-										if ((tabPage.Tag as DeviceInfo).Drive == sDrive)
-										{
-											tcLeft.TabPages.Remove(tabPage);
-										}
-									}	
-								}
-								
-								foreach (Syncfusion.Windows.Forms.Tools.TabPageExt tabPage in tcRight.TabPages)
-								{
-									if (tabPage.Tag != null)
-									{
-										if ((tabPage.Tag as DeviceInfo).Drive == sDrive)
-										{
-											tcRight.TabPages.Remove(tabPage);
-										}
-									}	
-								}
 								// Read before the entry is removed. Virtual copies disappear
 								// without a dialog.
 								bool bShowDialog = !iTunesDB.IsVirtual;
 
-
-								htDevices.Remove(sDrive);
+								// The tabs and the device table belong to the window's thread.
+								this.Invoke(new MethodInvoker(delegate
+								{
+									foreach (Syncfusion.Windows.Forms.Tools.TabPageExt tabPage in tcLeft.TabPages)
+									{
+										if (tabPage.Tag != null)
+										{
+											if ((tabPage.Tag as DeviceInfo).Drive == sDrive)
+											{
+												tcLeft.TabPages.Remove(tabPage);
+											}
+										}	
+									}
+								
+									foreach (Syncfusion.Windows.Forms.Tools.TabPageExt tabPage in tcRight.TabPages)
+									{
+										if (tabPage.Tag != null)
+										{
+											if ((tabPage.Tag as DeviceInfo).Drive == sDrive)
+											{
+												tcRight.TabPages.Remove(tabPage);
+											}
+										}	
+									}
+									htDevices.Remove(sDrive);
+								}));
 
 								if (bShowDialog)
 								{
