@@ -403,6 +403,7 @@ namespace virtualipod
 							byte[] buffer= new byte[s.Length];
 							BinaryReader br= new BinaryReader(s);
 							br.Read(buffer, 0, buffer.Length);
+							br.Close();
 
 							// CreateNew throws if the file is already there; it is reached only
 							// for a folder just created.
