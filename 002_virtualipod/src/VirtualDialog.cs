@@ -465,6 +465,7 @@ namespace virtualipod
 			}
 			catch(Exception exc)
 			{
+				MessageDialog.ShowMessage("Unable to Remove", "Sorry, failed to remove the Virtual iPod.\n\n" + exc.Message, this);
 			}
 			finally
 			{
