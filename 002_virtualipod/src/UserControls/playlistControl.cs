@@ -462,6 +462,7 @@ namespace virtualipod.UserControls
                                 idPlaylist = data.AddPlaylist(pname);
                             }
                         }
+                        xDialog.Dispose();
                     }
                     else {
                         idPlaylist = (uint)lvidx.Tag;
@@ -493,6 +494,7 @@ namespace virtualipod.UserControls
                         if (pNameOverride.Length == 0)
                             pNameOverride = null;
                     }
+                    xDialog.Dispose();
                 }
 
                 // Every playlist selected in the source is recreated here. With a name override,
@@ -721,6 +723,7 @@ namespace virtualipod.UserControls
                             data.TransferQueue.Enqueue(new garrolor.ipod.itunes.record.Mhbd.SaveRequest());
                         }
                     }
+                    xDialog.Dispose();
                 }
                 else if (lvPlaylists.SelectedItems[0].Tag is uint)
                 {
@@ -780,6 +783,7 @@ namespace virtualipod.UserControls
                             data.TransferQueue.Enqueue(new garrolor.ipod.itunes.record.Mhbd.SaveRequest());
                         }
                     }
+                    xDialog.Dispose();
                 }
             }
         }
