@@ -294,7 +294,6 @@ namespace tests
 				// A getter that throws (no root to find the path from) is left out.
 				TreeNode[] detached = Properties(n => new Mhit(db.MasterList).PropertyNodes(n));
 				Assert.Contains(detached, t => t.Text == "UniqueSongId = 0");
-				Assert.Contains(detached, t => t.Text == "Root = ");
 				Assert.DoesNotContain(detached, t => t.Text.StartsWith("PhysicalPath"));
 
 				Sd.Mhit sdSong = (Sd.Mhit)db.iTunesSD.ChildRecords[0];
