@@ -164,7 +164,6 @@ namespace garrolor.ipod.itunes.itunessd {
                     using (FileStream fsSD = new FileStream(Path, FileMode.Open, FileAccess.Read)) {
                         //Read the contents of the sd in
                         baByte = ReadAllBytes(fsSD);
-                        fsSD.Close();
                     }
 
                     //Determine the chunklength
@@ -267,9 +266,6 @@ namespace garrolor.ipod.itunes.itunessd {
                         bwaMemWriter = new BinaryWriter(fsMemory);
 
                         bStatus = Save(ref bwaMemWriter);
-
-                        //Close and clean up
-                        fsMemory.Close();
                     }
                     // This reads the time from Path, not sDBFile, so saving to another file
                     // records the time of the file that was opened.

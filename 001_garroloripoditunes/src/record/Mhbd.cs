@@ -687,7 +687,6 @@ namespace garrolor.ipod.itunes.record
 							// the file holds. A truncated file gives a shorter buffer instead
 							// of an end-of-stream read past the data.
 							ba					= brd.ReadBytes((int)Math.Min((long)DatabaseSize, fs.Length - fs.Position));
-							fs.Close();
 						}
 
 						int i					= 0;
@@ -765,7 +764,6 @@ namespace garrolor.ipod.itunes.record
 							BinaryWriter bw	= new BinaryWriter(fs);
 
 							bSaved		= Save(ref bw);
-							fs.Close();
 						}
 						// The timestamp is read from Path, not from sDBFile. They match only when
 						// saving to the opened file.
