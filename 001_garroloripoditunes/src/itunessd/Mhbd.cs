@@ -257,15 +257,15 @@ namespace garrolor.ipod.itunes.itunessd {
             if (Directory.Exists(System.IO.Path.GetDirectoryName(sDBFile))) {
                 IsSaving = true;
 
-                FileStream fsMemory;
-                BinaryWriter bwaMemWriter;
+                FileStream fsSD;
+                BinaryWriter bwSD;
                 try {
                     // FileMode.Create truncates an existing file, so a save that fails part way
                     // can leave a shortened database.
-                    using (fsMemory = new FileStream(sDBFile, FileMode.Create, FileAccess.Write)) {
-                        bwaMemWriter = new BinaryWriter(fsMemory);
+                    using (fsSD = new FileStream(sDBFile, FileMode.Create, FileAccess.Write)) {
+                        bwSD = new BinaryWriter(fsSD);
 
-                        bStatus = Save(ref bwaMemWriter);
+                        bStatus = Save(ref bwSD);
                     }
                     // This reads the time from Path, not sDBFile, so saving to another file
                     // records the time of the file that was opened.

@@ -818,17 +818,17 @@ namespace garrolor.ipod.itunes.record
 		/// </summary>
 		public uint GetNextPlaylistID()
 		{
-			uint bdSongId			= 0;
+			uint uiMaxPlaylistID			= 0;
 			Mhyp yp;
 			foreach (RecordBase rb in SongLists[0].ChildRecords)
 			{
 				if (rb is Mhyp)
 				{
 					yp						= (Mhyp)rb;
-					bdSongId				= (yp.PlaylistID > bdSongId) ? yp.PlaylistID : bdSongId;
+					uiMaxPlaylistID				= (yp.PlaylistID > uiMaxPlaylistID) ? yp.PlaylistID : uiMaxPlaylistID;
 				}
 			}
-			return bdSongId + 1;
+			return uiMaxPlaylistID + 1;
 		}
 
 		
@@ -837,12 +837,12 @@ namespace garrolor.ipod.itunes.record
 		/// </summary>
 		public ulong GetNextDBId()
 		{
-			ulong bdSongId			= 0;
+			ulong ulMaxDBId			= 0;
 			foreach (ulong songRef in Database.SongsByDbId.Keys)
 			{
-				bdSongId				= (songRef > bdSongId) ? songRef : bdSongId;
+				ulMaxDBId				= (songRef > ulMaxDBId) ? songRef : ulMaxDBId;
 			}
-			return bdSongId + 1;
+			return ulMaxDBId + 1;
 		}
 
 		/// <summary>

@@ -125,20 +125,18 @@ namespace garrolor.ipod.itunes.record
 
 		public override string ToString()
 		{
-			string s				= "";
-			string slocal			= "Unknown";
-			Mhit   is2;
+			string sTitle			= "Unknown";
+			Mhit   itSong;
 			if (Root != null)
 			{
 				// The song is looked up by ID. A pointer to a deleted song shows "Unknown".
-				is2 = (Mhit)Root.Database.SongsById[_iSongID];
-				if (is2 != null)
+				itSong = (Mhit)Root.Database.SongsById[_iSongID];
+				if (itSong != null)
 				{
-					slocal			= is2.GetMetaData(Mhod.Types.TITLE);
+					sTitle			= itSong.GetMetaData(Mhod.Types.TITLE);
 				}
 			}
-			s						= "Song Pointer - " + _iSongID + " - " + slocal;
-			return s;
+			return "Song Pointer - " + _iSongID + " - " + sTitle;
 		}
 		#endregion
 	}

@@ -13,12 +13,12 @@ namespace garrolor.ipod.itunes.record
 	{
 		#region FIELD LOCALS
 		private int _iType = 0;
-		private int _sUnknown1 = 0;
-		private int _sUnknown2 = 0;
+		private int _iUnknown1 = 0;
+		private int _iUnknown2 = 0;
 		private int _iPosition = 0;
 		private int _iLengthBytes = 0;
-		private int _sUnknown3 = 0;
-		private int _sUnknown4 = 0;
+		private int _iUnknown3 = 0;
+		private int _iUnknown4 = 0;
 		private string _sData = "";
 		#endregion
 
@@ -49,7 +49,7 @@ namespace garrolor.ipod.itunes.record
 		private int[] _baPL_INDEX_Indexes = null;
 		#endregion
 
-        #region PLAYLIST_INDEX_DATA FIELD LOCALS
+        #region PLAYLIST_POSITION FIELD LOCALS
         private int _iPL_Position = 0;
         #endregion
 
@@ -219,10 +219,10 @@ namespace garrolor.ipod.itunes.record
 		/// </summary>
 		public int Unknown1{
 			get{
-				return _sUnknown1;
+				return _iUnknown1;
 			}
 			set{
-				_sUnknown1 = value;
+				_iUnknown1 = value;
 				UpdateBaseRecord(value,4);
 
 			}
@@ -233,11 +233,11 @@ namespace garrolor.ipod.itunes.record
 		/// </summary>
 		public int Unknown2{
 			set{
-				_sUnknown2 = value;
+				_iUnknown2 = value;
 				UpdateBaseRecord(value,8);
 			}
 			get{
-				return _sUnknown2;
+				return _iUnknown2;
 			}
 
 		}
@@ -273,11 +273,11 @@ namespace garrolor.ipod.itunes.record
 		/// </summary>
 		public int Unknown3{
 			set{
-				_sUnknown3 = value;
+				_iUnknown3 = value;
 				UpdateBaseRecord(value,20);
 			}
 			get{
-				return _sUnknown3;
+				return _iUnknown3;
 			}
 		}
 
@@ -286,10 +286,10 @@ namespace garrolor.ipod.itunes.record
 		/// </summary>
 		public int Unknown4{
 			get{
-				return _sUnknown4;
+				return _iUnknown4;
 			}
 			set{
-				_sUnknown4 = value;
+				_iUnknown4 = value;
 				UpdateBaseRecord(value,24);
 			}
 
@@ -650,8 +650,8 @@ namespace garrolor.ipod.itunes.record
 			
 			//re-read standard header, as it is common to all mhod
 			this._iType = BitConverter.ToInt32(baRecord,iDataOffset);
-			this._sUnknown1 = BitConverter.ToInt32(baRecord,iDataOffset + 4);
-			this._sUnknown2 = BitConverter.ToInt32(baRecord,iDataOffset + 8);
+			this._iUnknown1 = BitConverter.ToInt32(baRecord,iDataOffset + 4);
+			this._iUnknown2 = BitConverter.ToInt32(baRecord,iDataOffset + 8);
 
 			// Every type value up to DESCRIPTION, including any unnamed value in that range, is
 			// read as the string layout with position, length and text.
@@ -659,8 +659,8 @@ namespace garrolor.ipod.itunes.record
 			{
 				this._iPosition = BitConverter.ToInt32(baRecord,iDataOffset + 12);				//24
 				this._iLengthBytes = BitConverter.ToInt32(baRecord,iDataOffset + 16);
-				this._sUnknown3 = BitConverter.ToInt32(baRecord,iDataOffset + 20);
-				this._sUnknown4 = BitConverter.ToInt32(baRecord,iDataOffset + 24);
+				this._iUnknown3 = BitConverter.ToInt32(baRecord,iDataOffset + 20);
+				this._iUnknown4 = BitConverter.ToInt32(baRecord,iDataOffset + 24);
 
 				this._sData = Encoding.Unicode.GetString(baRecord,iDataOffset + 28,LengthBytes);
 			}

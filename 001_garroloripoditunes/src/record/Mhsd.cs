@@ -223,17 +223,17 @@ namespace garrolor.ipod.itunes.record
             }
 
 			// Get Song Count
-			Mhlt mlhtRecord = this.SongHeader;
+			Mhlt mhltRecord = this.SongHeader;
 
 			// Without a song header the song is not added and the method returns false.
-			if( mlhtRecord != null )
+			if( mhltRecord != null )
 			{
 				itSongRecord.Header.Owner = itSongRecord;	// do this as the itSOngRecord was create in a separate class
 				itSongRecord.Parent = this;					// set the parent here, now we have a valid root chain.
 				ChildRecords.Add( itSongRecord );
 
-				// update the count of mlhts
-				mlhtRecord.NumberOfSongs = this.GetChildCount(typeof(garrolor.ipod.itunes.record.Mhit));
+				// update the count of mhlts
+				mhltRecord.NumberOfSongs = this.GetChildCount(typeof(garrolor.ipod.itunes.record.Mhit));
 				itSongRecord.UpdateRecordSize();
 				
 				// Every song list gets a pointer entry for the new song in its own master

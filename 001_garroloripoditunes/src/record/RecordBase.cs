@@ -668,8 +668,8 @@ namespace garrolor.ipod.itunes.record
 		}
 		
 		public void PropertyNodes(TreeNode tnParent) {
-			TreeNode tnProperites = new TreeNode("Properties");
-			tnParent.Nodes.Add(tnProperites);
+			TreeNode tnProperties = new TreeNode("Properties");
+			tnParent.Nodes.Add(tnProperties);
 			
 			string[] bindableProps = DynaAccessUtils.GetPropertyNames(this.Header);
 			foreach (string strProp in bindableProps) {
@@ -679,7 +679,7 @@ namespace garrolor.ipod.itunes.record
 					TreeNode tnChild = new TreeNode(strProp + " = " + DynaAccessUtils.GetProperty(this.Header, strProp));
 					tnChild.ImageIndex = 1;
 					tnChild.SelectedImageIndex = 1;
-					tnProperites.Nodes.Add(tnChild);
+					tnProperties.Nodes.Add(tnChild);
 				} catch (Exception) {					
 				}
 			}
@@ -692,7 +692,7 @@ namespace garrolor.ipod.itunes.record
 					tnChild.SelectedImageIndex = 1;
 					// Own properties carry their name in Tag; header properties do not.
 					tnChild.Tag = strProp;
-					tnProperites.Nodes.Add(tnChild);
+					tnProperties.Nodes.Add(tnChild);
 				} catch (Exception) {					
 				}
 			}	}
