@@ -137,7 +137,6 @@ namespace garrolor.ipod.itunes.itunessd {
         /// </summary>
         public bool Open(string sDBFile) {
             bool bStatus = true;
-            int i = 0;
 
             //Set up the DataBase
             Database = new DataBase(null);
@@ -174,12 +173,11 @@ namespace garrolor.ipod.itunes.itunessd {
                                                               
                     // Offset 0 is used so BaseRecord holds the header starting at its first byte,
                     // covering the 18 fields read above plus any extra bytes up to HeaderSize.
-                    i = 0;
                     // HeaderSize comes from the file itself, so a header size larger than the file
                     // makes the copy below throw, and Open then returns false.
                     BaseRecord = new byte[HeaderSize];
 
-                    Array.Copy(baByte, i, BaseRecord, 0, HeaderSize);
+                    Array.Copy(baByte, 0, BaseRecord, 0, HeaderSize);
                     // Song records start right after the header and run to the end of the file, so
                     // any bytes left after the header must be whole 558-byte songs.
                     ProcessChildRecords(ref baByte, HeaderSize, baByte.Length, ref _dbase);

@@ -248,9 +248,7 @@ namespace garrolor.ipod.itunes.itunessd {
 
         #region - Public Methods -
         public override string ToString() {
-            string sTemp = "";
-            sTemp = "Song - " + FileName;
-            return sTemp;
+            return "Song - " + FileName;
         }
         #endregion
     }

@@ -177,7 +177,7 @@ namespace garrolor.ipod.itunes.@record {
 
             // OpenWrite creates the file if absent and leaves existing contents; only its
             // existence marks the lock.
-            FileStream fsLock = (FileStream)File.OpenWrite(sFile);
+            FileStream fsLock = File.OpenWrite(sFile);
             fsLock.Close();
 
             return File.Exists(sFile);
@@ -259,7 +259,7 @@ namespace garrolor.ipod.itunes.@record {
             return sReturn;
         }
         public Mhit.GridData GetSongGridData(Mhit itSong) {
-            Mhit.GridData gridReturn = new Mhit.GridData(
+            return new Mhit.GridData(
                 itSong.UniqueSongId, 
                 itSong.Title, 
                 itSong.Artist, 
@@ -269,8 +269,6 @@ namespace garrolor.ipod.itunes.@record {
                 itSong.FileSizeBytes, 
                 itSong.SongLength,
                 itSong.Rating);
-
-            return gridReturn;
         }
         /// <summary>
         /// This provides the grid data stucture for the playlist editor

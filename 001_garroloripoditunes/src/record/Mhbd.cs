@@ -278,7 +278,7 @@ namespace garrolor.ipod.itunes.record
 		}
 		public bool IsVirtual
 		{
-			get {return ((Path.IndexOf("\\vPods\\") > -1) ? true : false);}
+			get {return Path.IndexOf("\\vPods\\") > -1;}
 		}
 		public bool IsLocked
 		{
@@ -686,7 +686,7 @@ namespace garrolor.ipod.itunes.record
 							// Reads no more than the size the header claims and no more than
 							// the file holds. A truncated file gives a shorter buffer instead
 							// of an end-of-stream read past the data.
-							ba					= brd.ReadBytes((int)Math.Min((long)DatabaseSize, fs.Length - fs.Position));
+							ba					= brd.ReadBytes((int)Math.Min(DatabaseSize, fs.Length - fs.Position));
 						}
 
 						int i					= 0;

@@ -127,7 +127,7 @@ namespace garrolor.ipod.itunes.record
 		{
 			// Only a stored value of exactly 1 reads as true. Any other nonzero value reads as
 			// false, and the setter only ever writes 0 or 1.
-			get{ return (_iVisible != 1 ? false : true);	}
+			get{ return _iVisible == 1;	}
 			set {	_iVisible = value ? 1 : 0;
 					UpdateBaseRecord(_iVisible, 8); }
 		}
@@ -156,7 +156,7 @@ namespace garrolor.ipod.itunes.record
 			get{return _iCompilation;}
 			set
 			{ 
-				_iCompilation = (byte)value;
+				_iCompilation = value;
 				UpdateBaseRecord( (sbyte) _iCompilation, 18);
 			}
 		}
@@ -165,7 +165,7 @@ namespace garrolor.ipod.itunes.record
 			get{return _iRating;}
 			set
 			{ 
-				_iRating = (byte)value;
+				_iRating = value;
 				UpdateBaseRecord( (sbyte) _iRating, 19);
 			}
 		}
@@ -364,7 +364,7 @@ namespace garrolor.ipod.itunes.record
 		}
 		public bool Checked
 		{
-			get{ return (_iChecked != 1 ? false : true);	}
+			get{ return _iChecked == 1;	}
 			// The first byte of the 4-byte little-endian int is the 0 or 1 value itself.
 			set {	_iChecked =  BitConverter.GetBytes(value ? 1 : 0)[0];
 					UpdateBaseRecord((sbyte)_iChecked, 108); }
@@ -493,19 +493,19 @@ namespace garrolor.ipod.itunes.record
 			get{return _iFlag1;}
 			set
 			{ 
-				_iFlag1 = (byte) value;
+				_iFlag1 = value;
 				UpdateBaseRecord((sbyte) _iFlag1, 152);
 			}
 		}
 		public bool SkipWhenShuffling
 		{
-			get{ return ( _iSkipShuffle != 1 ? false : true);	}
+			get{ return _iSkipShuffle == 1;	}
 			set {	_iSkipShuffle =  BitConverter.GetBytes( value ? 1 : 0)[0];
 					UpdateBaseRecord((sbyte)_iSkipShuffle, 153); }
 		}
 		public bool RememberPlaybackPos
 		{
-			get{ return ( _iRememberPos != 1 ? false : true);	}
+			get{ return _iRememberPos == 1;	}
 			set {	_iRememberPos =  BitConverter.GetBytes(value ? 1 : 0)[0];
 					UpdateBaseRecord((sbyte)_iRememberPos, 154); }
 		}
@@ -694,7 +694,7 @@ namespace garrolor.ipod.itunes.record
 					// "E:\iPod_Control\iTunes" with ":iPod_Control:Music:F00:a.mp3" gives
 					// "E:\iPod_Control\Music\F00\a.mp3". If Root.Path does not contain
 					// "\ipod_control", IndexOf returns -1 and Substring throws.
-					return Root.Path.Substring(0, Root.Path.ToLower().IndexOf("\\ipod_control")) + whereonipod.Replace(@":", @"\");;
+					return Root.Path.Substring(0, Root.Path.ToLower().IndexOf("\\ipod_control")) + whereonipod.Replace(@":", @"\");
 				}
 				else
 				{
@@ -708,7 +708,7 @@ namespace garrolor.ipod.itunes.record
 			{
 				// The key is built from the title, artist and size. Two songs that share all three
 				// get the same key.
-				return DataBase.MD5Hash( (string)(this.Title + "-" + this.Artist + "-" + this.FileSizeBytes) );
+				return DataBase.MD5Hash( this.Title + "-" + this.Artist + "-" + this.FileSizeBytes );
 			}
 		}
 		public Mhyp[] Playlists
@@ -923,8 +923,8 @@ namespace garrolor.ipod.itunes.record
 			_iVisible			= System.BitConverter.ToInt32( baRecord, iRecordOffset + 8);
 			_sFileFormat		= System.Text.Encoding.ASCII.GetString(baRecord, iRecordOffset + 12, 4);
 			_iSongType			= System.BitConverter.ToInt16( baRecord, iRecordOffset	 + 16);//2
-			_iCompilation		= (byte) baRecord[iRecordOffset	 + 18];//1
-			_iRating			= (byte) baRecord[iRecordOffset	 + 19];//1
+			_iCompilation		= baRecord[iRecordOffset	 + 18];//1
+			_iRating			= baRecord[iRecordOffset	 + 19];//1
 			_uiLastModified		= System.BitConverter.ToUInt32( baRecord, iRecordOffset + 20);
 			_iFileSizeBytes		= System.BitConverter.ToInt32( baRecord, iRecordOffset + 24);
 			_iSongLength		= System.BitConverter.ToInt32( baRecord, iRecordOffset + 28);
@@ -946,9 +946,9 @@ namespace garrolor.ipod.itunes.record
 			_uiDateAdded		= System.BitConverter.ToUInt32( baRecord, iRecordOffset + 92);
 			_iBookmark			= System.BitConverter.ToInt32( baRecord, iRecordOffset + 96);
 			_iDbId				= System.BitConverter.ToUInt64( baRecord, iRecordOffset + 100);//8
-			_iChecked			= (byte)baRecord[iRecordOffset + 108];//1
+			_iChecked			= baRecord[iRecordOffset + 108];//1
 			// AppRating is read as one byte, although it is stored as an int.
-			_iAppRating			= (byte)baRecord[iRecordOffset + 109];//1
+			_iAppRating			= baRecord[iRecordOffset + 109];//1
 			_iBPM				= System.BitConverter.ToInt16( baRecord, iRecordOffset	 + 110);
 			_iArtworkCount		= System.BitConverter.ToInt16( baRecord, iRecordOffset	 + 112);
 			_iUnknown9			= System.BitConverter.ToInt16( baRecord, iRecordOffset	 + 114);
@@ -962,10 +962,10 @@ namespace garrolor.ipod.itunes.record
 			_iUnknown16			= System.BitConverter.ToInt32( baRecord, iRecordOffset + 140);
 			_iUnknown17			= System.BitConverter.ToInt32( baRecord, iRecordOffset + 144);
 			_iUnknown18			= System.BitConverter.ToInt32( baRecord, iRecordOffset + 148);
-			_iFlag1				= (byte)baRecord[iRecordOffset	 + 152];//1
-			_iSkipShuffle		= (byte)baRecord[iRecordOffset	 + 153];//1
-			_iRememberPos		= (byte)baRecord[iRecordOffset	 + 154];//1
-			_iFlag4				= (byte)baRecord[iRecordOffset	 + 155];//1
+			_iFlag1				= baRecord[iRecordOffset	 + 152];//1
+			_iSkipShuffle		= baRecord[iRecordOffset	 + 153];//1
+			_iRememberPos		= baRecord[iRecordOffset	 + 154];//1
+			_iFlag4				= baRecord[iRecordOffset	 + 155];//1
 			_iDbId2				= System.BitConverter.ToUInt64( baRecord, iRecordOffset + 156);
 			_iUnknown20			= System.BitConverter.ToInt32( baRecord, iRecordOffset + 164);
 			_iUnknown21			= System.BitConverter.ToInt32( baRecord, iRecordOffset + 168);
@@ -1043,7 +1043,6 @@ namespace garrolor.ipod.itunes.record
 		public override string ToString()
 		{
 			string sReturn = "";
-			sReturn += "";
 			sReturn += this.UniqueSongId;
 			sReturn += " - ";
 			sReturn += this.GetMetaData( Mhod.Types.TITLE );
@@ -1127,7 +1126,7 @@ namespace garrolor.ipod.itunes.record
 				_Size = iSize / 1024d; //bytes to kb
 				_Length = DataBase.MSecToTimeString(iLength);
 				//stored rating to number of stars
-				_Rating = (iRating == 0 ? 0 : (int) iRating / 20);
+				_Rating = (iRating == 0 ? 0 : iRating / 20);
 			}
 			#endregion constructors
 			#region properties (static)

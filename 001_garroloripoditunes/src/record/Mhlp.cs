@@ -76,9 +76,7 @@ namespace garrolor.ipod.itunes.record
 		}
 		public override string ToString()
 		{
-			string sReturn = "";
-			sReturn = "Playlist Header (" + this.NumberOfPlaylists + " playlists)";
-			return sReturn;
+			return "Playlist Header (" + this.NumberOfPlaylists + " playlists)";
 		}
 
 		#endregion methods

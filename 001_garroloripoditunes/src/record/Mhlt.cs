@@ -192,11 +192,7 @@ namespace garrolor.ipod.itunes.record
 		/// <returns>String</returns>
 		public override string ToString()
 		{
-			string sReturn = "";			
-
-			sReturn = "Song Header (" + NumberOfSongs + " songs)";
-
-			return sReturn;
+			return "Song Header (" + NumberOfSongs + " songs)";
 		}
 	}
 }

@@ -269,11 +269,7 @@ namespace garrolor.ipod.itunes.record
 		/// <returns>String</returns>
 		public override string ToString()
 		{
-			string sReturn = "";			
-			
-			sReturn = "List Container";		
-
-			return sReturn;
+			return "List Container";
 		}
 
 		#endregion

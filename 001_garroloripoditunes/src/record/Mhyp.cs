@@ -37,7 +37,7 @@ namespace garrolor.ipod.itunes.record
 			public bool Hidden	// If 1, playlist is hidden, if 0, playlist is shown.
 			{
 				// Only the exact value 1 reads as hidden; any other stored number reads as shown.
-				get { return (_iHidden == 1) ? true : false; }
+				get { return _iHidden == 1; }
 				set { _iHidden = (value) ? 1 : 0; UpdateBaseRecord(_iHidden, 8); }
 			}
 			public DateTime Timestamp
@@ -64,9 +64,9 @@ namespace garrolor.ipod.itunes.record
 			}
 			public bool IsPodcast
 			{
-				get { return (_iPodcastFlag == 1) ? true : false; }
+				get { return _iPodcastFlag == 1; }
 				// Only the exact value 1 reads as a podcast playlist.
-				set { _iPodcastFlag = short.Parse((value ? 1 : 0).ToString()); UpdateBaseRecord(_iPodcastFlag, 30); }
+				set { _iPodcastFlag = (short)(value ? 1 : 0); UpdateBaseRecord(_iPodcastFlag, 30); }
 			}
 			public int SortOrder
 			{
@@ -104,8 +104,7 @@ namespace garrolor.ipod.itunes.record
 				BaseRecord = new byte[Header.RecSize];
 				// Fills the new record with zero bytes; new byte[] is already zeroed, so this only
 				// repeats that.
-				string emptyData = new string('\0', Header.RecSize);
-				Encoding.ASCII.GetBytes(emptyData, 0, Header.RecSize, BaseRecord, 0);
+				Encoding.ASCII.GetBytes(new string('\0', Header.RecSize), 0, Header.RecSize, BaseRecord, 0);
 				Header.UpdateBaseHeader();
 
 				NumberOfDataObjects = 0;
@@ -176,8 +175,7 @@ namespace garrolor.ipod.itunes.record
 
 				// Create Base Record Section
 				BaseRecord = new byte[Header.RecSize];
-				string emptyData = new string('\0', Header.RecSize);
-				Encoding.ASCII.GetBytes(emptyData, 0, Header.RecSize, BaseRecord, 0);
+				Encoding.ASCII.GetBytes(new string('\0', Header.RecSize), 0, Header.RecSize, BaseRecord, 0);
 				Header.UpdateBaseHeader();
 
 				// The playlist sits in the header's list container, which leads to the root that
@@ -215,8 +213,7 @@ namespace garrolor.ipod.itunes.record
 
 				// Create Base Record Section
 				BaseRecord = new byte[Header.RecSize];
-				string emptyData = new string('\0', Header.RecSize);
-				Encoding.ASCII.GetBytes(emptyData, 0, Header.RecSize, BaseRecord, 0);
+				Encoding.ASCII.GetBytes(new string('\0', Header.RecSize), 0, Header.RecSize, BaseRecord, 0);
 				Header.UpdateBaseHeader();
 
 				Parent = lpParent.Parent;
@@ -323,7 +320,7 @@ namespace garrolor.ipod.itunes.record
 					int iCnt = 0;
 					foreach(RecordBase rb in ChildRecords)
 					{
-						if(rb is Mhip) { iCnt++; };
+						if(rb is Mhip) { iCnt++; }
 					}
 					return iCnt;
 				}
@@ -347,11 +344,7 @@ namespace garrolor.ipod.itunes.record
 				}
 				public override string ToString()
 				{
-					string sReturn = "";
-
-					sReturn = "Playlist - " + GetMetaData(Mhod.Types.TITLE) + " (" + NumberOfSongs + " Songs)";
-
-					return sReturn;
+					return "Playlist - " + GetMetaData(Mhod.Types.TITLE) + " (" + NumberOfSongs + " Songs)";
 				}
 			#endregion Utility Methods
 

@@ -195,7 +195,7 @@ namespace garrolor.ipod.itunes.record
 			long lEndOffset = (long)iOffset + Header.TotalSize;
 			// The end is computed as a long so a large TotalSize cannot overflow int, then clamped
 			// to the buffer length so the loop never reads past the data.
-			int iEndOffset = (int)Math.Min(lEndOffset, (long)baRecord.Length);
+			int iEndOffset = (int)Math.Min(lEndOffset, baRecord.Length);
 
 			// move the start offset passed the base record
 			iOffset = iOffset + iRecordSize;
