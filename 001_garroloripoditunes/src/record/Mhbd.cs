@@ -54,7 +54,7 @@ namespace garrolor.ipod.itunes.record
 		{
 			Header						= new RecordHeader();
 			Header.Owner				= this;
-			Header.RecType				= "mhbd";
+			Header.RecType				= RecordType.MHBD_Database_Header;
 			Header.RecSize				= 24;
 			Header.TotalSize			= Header.RecSize;
 			Header.Depth				= 0;
@@ -714,7 +714,7 @@ namespace garrolor.ipod.itunes.record
 						ba						= null;
 
 						// Check if GPOD Shuffle has a database on it
-						string sSD				= Path.Substring(0,3) + @"iPod_Control\iTunes\iTunesSD";
+						string sSD				= Path.Substring(0,3) + Constants.FileNames.ITUNES_SD;
 						if (File.Exists(sSD))
 						{
 							iTunesSD			= new itunessd.Mhbd();

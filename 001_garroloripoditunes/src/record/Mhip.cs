@@ -29,7 +29,7 @@ namespace garrolor.ipod.itunes.record
 		{
 			Header						= new RecordHeader();
 			Header.Owner				= this;
-			Header.RecType				= "mhip";
+			Header.RecType				= RecordType.MHIP_Song_Pointer;
 			// New playlist items are 36 bytes and sit one level deeper than their parent.
 			Header.RecSize				= 36;
 			Header.TotalSize			= Header.RecSize;
@@ -56,7 +56,7 @@ namespace garrolor.ipod.itunes.record
 			Parent						= rbParent;
 
 			// Record Header offset + Header length
-			int i					= iOffset + 12;
+			int i					= iOffset + RecordHeader.HeaderSize;
 
 			// Checked before copying, so a corrupt size throws InvalidDataException instead of an
 			// out-of-range copy, or of field reads past a record shorter than its 36 bytes.

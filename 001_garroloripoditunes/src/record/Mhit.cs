@@ -826,12 +826,12 @@ namespace garrolor.ipod.itunes.record
 			// setters.
 			Header			= new RecordHeader();
 			Header.Owner	= this;
-			Header.RecType	= "mhit";
+			Header.RecType	= RecordType.MHIT_Song;
 			Header.RecSize	= 244;
 			Header.TotalSize = Header.RecSize;
 			Header.Depth	= rbParent.Header.Depth + 1;
 										
-			BaseRecord		= new Byte[244];
+			BaseRecord		= new Byte[Header.RecSize];
 												
 			Encoding.ASCII.GetBytes(new string('\0', Header.RecSize), 0, Header.RecSize, BaseRecord, 0);
 												
@@ -910,7 +910,7 @@ namespace garrolor.ipod.itunes.record
 			Header = rhHeader;
 			Parent = rbParent;
 			//skip the 12 byte record header
-			int iRecordOffset = iOffset + 12;
+			int iRecordOffset = iOffset + RecordHeader.HeaderSize;
 			BaseRecord = new Byte[Header.RecSize];
 			// Only RecSize bytes are copied. If RecSize is smaller than the 244 bytes read below,
 			// later setter writes go past the end of BaseRecord, while the reads come from

@@ -30,7 +30,7 @@ namespace garrolor.ipod.itunes.record
 		{
 			Header = new RecordHeader();
 			Header.Owner = this;
-			Header.RecType = "mhlp";
+			Header.RecType = RecordType.MHLP_Playlist_Header;
 			Header.RecSize = 0x0C;
 			Header.TotalSize = Header.RecSize;
 			Header.Depth = rbParent.Header.Depth + 1;

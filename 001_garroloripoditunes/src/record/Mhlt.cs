@@ -38,7 +38,7 @@ namespace garrolor.ipod.itunes.record
 		{
 			this.Header = new RecordHeader();
 			this.Header.Owner = this;
-			this.Header.RecType = "mhlt";
+			this.Header.RecType = RecordType.MHLT_Song_Header;
 
 			// The fixed part of this record is 12 bytes and holds no data past its header, so
 			// total size starts equal to record size.

@@ -319,17 +319,17 @@ namespace garrolor.ipod.itunes.record
 
 				// The record is 28 bytes of fields, 12 bytes of header and then the string. For a
 				// 4-byte string that makes 44 bytes in all.
-				int iTotalSize = (_iMhodRecSize + 12) + _sData.Length;
+				int iTotalSize = (_iMhodRecSize + RecordHeader.HeaderSize) + _sData.Length;
 				byte[] baTemp = new byte[iTotalSize];
 				Array.Copy(Encoding.ASCII.GetBytes(new String('\0',iTotalSize)),0,baTemp,0,iTotalSize);
 
 				// copy the header and fields of the baserecord to pad it out.
-				Array.Copy( BaseRecord,0,baTemp,0,_iMhodRecSize + 12 );
+				Array.Copy( BaseRecord,0,baTemp,0,_iMhodRecSize + RecordHeader.HeaderSize );
 
 				byte[] baString = new byte[_sData.Length];
 				// Two bytes a character (UTF-16, low byte first), as long as the padded form.
 				Encoding.Unicode.GetBytes(Data,0,Data.Length,baString,0);
-				Array.Copy( baString,0, baTemp, _iMhodRecSize + 12, _sData.Length );
+				Array.Copy( baString,0, baTemp, _iMhodRecSize + RecordHeader.HeaderSize, _sData.Length );
 
 				BaseRecord = baTemp;
 				// Set after BaseRecord is replaced; if set earlier, the write would go into the
@@ -604,11 +604,11 @@ namespace garrolor.ipod.itunes.record
 		{
 			this.Header = new RecordHeader();
 			this.Header.Owner = this;
-			this.Header.RecType = "mhod";
+			this.Header.RecType = RecordType.MHOD_MetaData;
 
 			// The buffer is built at the full 40 bytes of header plus fields before the header's
 			// record size is set to 24 below.
-			this.Header.RecSize = 12 + _iMhodRecSize;
+			this.Header.RecSize = RecordHeader.HeaderSize + _iMhodRecSize;
 			this.Header.TotalSize = Header.RecSize;
 			this.Header.Depth = rbParent.Header.Depth + 1;
 
@@ -643,7 +643,7 @@ namespace garrolor.ipod.itunes.record
 			this.Parent = rbParent;
 			// The header takes the first 12 bytes, so all field offsets below are counted from
 			// iOffset + 12.
-			int iDataOffset = iOffset + 12;
+			int iDataOffset = iOffset + RecordHeader.HeaderSize;
 
 			BaseRecord = new byte[Header.TotalSize];
 			Array.Copy(baRecord,iOffset,BaseRecord,0,Header.TotalSize);

@@ -107,7 +107,7 @@ namespace garrolor.ipod.itunes.record
 		{
 			this.Header = new RecordHeader();
 			this.Header.Owner = this;
-			this.Header.RecType = "mhsd";
+			this.Header.RecType = RecordType.MHSD_List_Holder;
 			this.Header.RecSize = 16;
 			this.Header.TotalSize = Header.RecSize;
 			this.Header.Depth = rbParent.Header.Depth + 1;
@@ -134,7 +134,7 @@ namespace garrolor.ipod.itunes.record
 		{
 			this.Header = rhHeader;
             this.Parent = rbParent;
-			int iDataOffset = iOffset + 12;
+			int iDataOffset = iOffset + RecordHeader.HeaderSize;
 
             this.BaseRecord = new byte[Header.RecSize];
             Array.Copy(baRecord,iOffset,BaseRecord,0,Header.RecSize);

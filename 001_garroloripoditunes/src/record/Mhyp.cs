@@ -95,7 +95,7 @@ namespace garrolor.ipod.itunes.record
 				// written into the first 12 bytes of BaseRecord.
 				Header = new RecordHeader();
 				Header.Owner = this;
-				Header.RecType = "mhyp";
+				Header.RecType = RecordType.MHYP_Playlist;
 				Header.RecSize = 108;
 				Header.TotalSize = Header.RecSize;
 				Header.Depth = rbParent.Header.Depth + 1;
@@ -166,7 +166,7 @@ namespace garrolor.ipod.itunes.record
 			{
 				Header = new RecordHeader();
 				Header.Owner = this;
-				Header.RecType = "mhyp";
+				Header.RecType = RecordType.MHYP_Playlist;
 				// The same 108 bytes as the parent-only constructor, so the setters up to offset
 				// 32 past the header fit.
 				Header.RecSize = 108;
@@ -206,7 +206,7 @@ namespace garrolor.ipod.itunes.record
 			{
 				Header = new RecordHeader();
 				Header.Owner = this;
-				Header.RecType = "mhyp";
+				Header.RecType = RecordType.MHYP_Playlist;
 				Header.RecSize = 108;
 				Header.TotalSize = Header.RecSize;
 				Header.Depth = lpParent.Header.Depth + 1;

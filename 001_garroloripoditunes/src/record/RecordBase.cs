@@ -329,7 +329,7 @@ namespace garrolor.ipod.itunes.record
             Header.TotalSize = iNewSize;			
 			// The total size is the 4-byte field at byte 8 of the raw record, in machine byte
 			// order.
-			Array.Copy(BitConverter.GetBytes(Header.TotalSize), 0, BaseRecord, 8, 4);		
+			Array.Copy(BitConverter.GetBytes(Header.TotalSize), 0, BaseRecord, RecordHeader.Offset.TOTAL_SIZE, 4);		
 			// Traversing assumes a parent exists.
 			if (bTraverse) {
 				Parent.UpdateRecordSize();
@@ -349,7 +349,7 @@ namespace garrolor.ipod.itunes.record
             bool bRetVal = true;
 			byte[] baTemp = BitConverter.GetBytes(iValue);
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
                 Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);    
             }
@@ -364,7 +364,7 @@ namespace garrolor.ipod.itunes.record
             bool bRetVal = true;
 			byte[] baTemp = BitConverter.GetBytes(iValue);
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
 			    Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);
             }
@@ -379,7 +379,7 @@ namespace garrolor.ipod.itunes.record
             bool bRetVal = true;
 			byte[] baTemp = BitConverter.GetBytes(iValue);
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
 			    Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);
             }
@@ -394,7 +394,7 @@ namespace garrolor.ipod.itunes.record
             bool bRetVal = true;
 			byte[] baTemp = BitConverter.GetBytes(iValue);
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
 			    Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);
             }
@@ -409,7 +409,7 @@ namespace garrolor.ipod.itunes.record
             bool bRetVal = true;
 			byte[] baTemp = BitConverter.GetBytes(iValue);
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
 			    Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);
             }
@@ -427,7 +427,7 @@ namespace garrolor.ipod.itunes.record
             bool bRetVal = true;
 			byte[] baTemp = new byte[] { (byte)sbValue };
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
 			    Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);
             }
@@ -442,7 +442,7 @@ namespace garrolor.ipod.itunes.record
 			bool bRetVal = true;
 			byte[] baTemp = BitConverter.GetBytes(uiValue);
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
 			    Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);
             }
@@ -462,7 +462,7 @@ namespace garrolor.ipod.itunes.record
 			byte[] baTemp = new byte[sValue.Length];
 			System.Text.Encoding.ASCII.GetBytes(sValue, 0, sValue.Length, baTemp, 0);			
             if (bFromHeaderEnd) {
-                Array.Copy(baTemp, 0, BaseRecord, iOffset + 12, baTemp.Length);
+                Array.Copy(baTemp, 0, BaseRecord, iOffset + RecordHeader.HeaderSize, baTemp.Length);
             } else {
 			    Array.Copy(baTemp, 0, BaseRecord, iOffset, baTemp.Length);
             }
