@@ -300,7 +300,7 @@ namespace virtualipod
 				{
 					// Only folders holding a database at this relative path are listed; the others
 					// are passed over.
-					string sPath= sCurr +"\\iPod_Control\\iTunes\\iTunesDB";
+					string sPath= sCurr +"\\" +Constants.FileNames.ITUNES_DB;
 					if(File.Exists(sPath))
 					{
 						// A database that fails to open or read adds no row, and the scan goes on
@@ -399,7 +399,7 @@ namespace virtualipod
 						if(s != null)
 						{
 							// Copy the file to the location.
-							string itunesdb= sCurrentPath +"\\iPod_Control\\iTunes\\iTunesDB";
+							string itunesdb= sCurrentPath +"\\" +Constants.FileNames.ITUNES_DB;
 							byte[] buffer= new byte[s.Length];
 							BinaryReader br= new BinaryReader(s);
 							br.Read(buffer, 0, buffer.Length);

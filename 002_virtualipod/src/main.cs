@@ -990,8 +990,8 @@ namespace virtualipod
 			{	
 				if (Directory.Exists(sDeviceDrive + "iPod_Control"))
 				{
-					string sPath = sDeviceDrive + "iPod_Control\\iTunes\\iTunesDB";
-					string sBackupPath = sDeviceDrive + "iPod_Control\\iTunes\\iTunesDB.DO_NOT_DELETE";
+					string sPath = sDeviceDrive + Constants.FileNames.ITUNES_DB;
+					string sBackupPath = sDeviceDrive + Constants.FileNames.ITUNES_DB + ".DO_NOT_DELETE";
 
 
 					// Both sides of the single "&" are always evaluated.
@@ -1052,19 +1052,19 @@ namespace virtualipod
 								UserControls.ipodControl iPodControl = new UserControls.ipodControl(this, "left");
 								UserControls.playlistControl playlistControl = new UserControls.playlistControl(this, "left");
 
-								((Control)iPodControl).Tag = new DeviceInfo(sDeviceDrive, true);
-								((Control)iPodControl).Dock = DockStyle.Fill;
+								iPodControl.Tag = new DeviceInfo(sDeviceDrive, true);
+								iPodControl.Dock = DockStyle.Fill;
 								iPodControl.RefreshGrid();
 
-								((Control)playlistControl).Tag = new DeviceInfo(sDeviceDrive, true);
-								((Control)playlistControl).Dock = DockStyle.Fill;
-								((Control)playlistControl).Visible = false;
+								playlistControl.Tag = new DeviceInfo(sDeviceDrive, true);
+								playlistControl.Dock = DockStyle.Fill;
+								playlistControl.Visible = false;
 								playlistControl.RefreshViewer();
 
-								((Control)tabPage).Tag = new DeviceInfo(sDeviceDrive, true);
-								((Control)tabPage).BackColor = System.Drawing.SystemColors.Window;
-								((Control)tabPage).Controls.Add(iPodControl);
-								((Control)tabPage).Controls.Add(playlistControl);
+								tabPage.Tag = new DeviceInfo(sDeviceDrive, true);
+								tabPage.BackColor = System.Drawing.SystemColors.Window;
+								tabPage.Controls.Add(iPodControl);
+								tabPage.Controls.Add(playlistControl);
 
 								tcLeft.TabPages.Add(tabPage);
 							}
@@ -1076,19 +1076,19 @@ namespace virtualipod
 								UserControls.ipodControl iPodControl = new UserControls.ipodControl(this, "right");
 								UserControls.playlistControl playlistControl = new UserControls.playlistControl(this, "right");
 
-								((Control)iPodControl).Tag = new DeviceInfo(sDeviceDrive, false);
-								((Control)iPodControl).Dock = DockStyle.Fill;
+								iPodControl.Tag = new DeviceInfo(sDeviceDrive, false);
+								iPodControl.Dock = DockStyle.Fill;
 								iPodControl.RefreshGrid();
 
-								((Control)playlistControl).Tag = new DeviceInfo(sDeviceDrive, false);
-								((Control)playlistControl).Dock = DockStyle.Fill;
-								((Control)playlistControl).Visible = false;
+								playlistControl.Tag = new DeviceInfo(sDeviceDrive, false);
+								playlistControl.Dock = DockStyle.Fill;
+								playlistControl.Visible = false;
 								playlistControl.RefreshViewer();
 
-								((Control)tabPage).Tag = new DeviceInfo(sDeviceDrive, false);
-								((Control)tabPage).BackColor = System.Drawing.SystemColors.Window;
-								((Control)tabPage).Controls.Add(iPodControl);
-								((Control)tabPage).Controls.Add(playlistControl);
+								tabPage.Tag = new DeviceInfo(sDeviceDrive, false);
+								tabPage.BackColor = System.Drawing.SystemColors.Window;
+								tabPage.Controls.Add(iPodControl);
+								tabPage.Controls.Add(playlistControl);
 								
 								tcRight.TabPages.Add(tabPage);
 							}
@@ -1457,8 +1457,8 @@ namespace virtualipod
 										{
 											Mhbd.PointerDeletionRequest sd = (Mhbd.PointerDeletionRequest)qTransfer.Dequeue();
 
-											Mhyp mhPlaylist = mDest.Database.GetPlaylistById(((Mhbd.PointerDeletionRequest)sd).PlaylistID);
-											Mhit mhSong = (Mhit)mDest.Database.SongsById[((Mhbd.PointerDeletionRequest)sd).SongID];
+											Mhyp mhPlaylist = mDest.Database.GetPlaylistById(sd.PlaylistID);
+											Mhit mhSong = (Mhit)mDest.Database.SongsById[sd.SongID];
 											infoPanel.SetStatus("Deleting Playlist Song:\n" +
 												mhSong.Title + "\nfrom \"" + mDest.DeviceName + "\"", true);
 											mDest.DeleteSongFromPlaylist(sd.SongID, mhPlaylist.PlaylistID);

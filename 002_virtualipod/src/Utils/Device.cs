@@ -80,8 +80,7 @@ namespace virtualipod.Utils
 			const uint access = GENERIC_READ | GENERIC_WRITE;
 			const Int32 shareMode = FILE_SHARE_READ | FILE_SHARE_WRITE;
 			const Int32 creationDisposition = OPEN_EXISTING;
-			IntPtr globUnusedActualSecAttributes = IntPtr.Zero;
-			IntPtr lpSecurityAttributes = globUnusedActualSecAttributes;
+			IntPtr lpSecurityAttributes = IntPtr.Zero;
 			IntPtr lpTemplateFile = IntPtr.Zero;
 			IntPtr hFile;
 			{
@@ -89,7 +88,7 @@ namespace virtualipod.Utils
 				byte[] lpOutBuf = new byte[0];
 				IntPtr lpOverlapped = IntPtr.Zero;
 
-				hFile = (IntPtr)CreateFile(sKey, 
+				hFile = CreateFile(sKey, 
 					access,
 					shareMode,
 					lpSecurityAttributes,
@@ -108,10 +107,9 @@ namespace virtualipod.Utils
 				// up to 20 times at 500 ms, about 10 seconds in all.
 				for (idx = 1; idx <= 20 ; idx++)
 				{
-					uint fscLockVolume = FSCTL_LOCK_VOLUME;
 					uint lpBytesReturned = 0;
 					bResult = DeviceIoControl (hFile, 
-						fscLockVolume, 
+						FSCTL_LOCK_VOLUME, 
 						lpInBuf,
 						0, 
 						lpOutBuf,
@@ -131,10 +129,9 @@ namespace virtualipod.Utils
 				}
 
 				// dismount drive
-				uint fsctlDismountVolume = FSCTL_DISMOUNT_VOLUME;
 				uint dummy = 0;
 				bResult = DeviceIoControl (hFile, 
-					fsctlDismountVolume, 
+					FSCTL_DISMOUNT_VOLUME, 
 					lpInBuf,
 					0, 
 					lpOutBuf,

@@ -20,8 +20,6 @@ namespace virtualipod.Utils
 			String cell2Str = cell2.Value.ToString();
 			// A fixed date means only the time part can differ.
 			const string cShort = "2000-01-01 ";
-			String firstdatestr = cShort;
-			String seconddatestr = cShort;
 			
 			// Plural forms are replaced first, otherwise "hrs" would leave a stray "s".
 			cell1Str = cell1Str.Replace("hrs", ":").Replace("hr", ":");
@@ -46,8 +44,8 @@ namespace virtualipod.Utils
 			{
 				cell2Str = "00:" + cell2Str;
 			}
-			cell1Str = firstdatestr + cell1Str;
-			cell2Str = seconddatestr + cell2Str;
+			cell1Str = cShort + cell1Str;
+			cell2Str = cShort + cell2Str;
 			DateTime dt1 = DateTime.Parse(cell1Str);
 			DateTime dt2 = DateTime.Parse(cell2Str);
 			return DateTime.Compare(dt1, dt2);
