@@ -515,19 +515,19 @@ namespace virtualipod.UserControls
             Mhbd mhbd = GetDatabase();
             UpdateDiskInfo();
 
-            uint tplid = _PlaylistID;
+            uint uiPlaylistID = _PlaylistID;
             int iCurrentActiveRow = ActiveIndex;
             
 
             if (alSongGrid == null)
             {
-                if (tplid > 0)
-                    alSongGrid = mhbd.Database.GetPlaylistGridData(tplid);
+                if (uiPlaylistID > 0)
+                    alSongGrid = mhbd.Database.GetPlaylistGridData(uiPlaylistID);
                 else
                     alSongGrid = mhbd.Database.SongGrid;
             }
             else
-                tplid = 0;
+                uiPlaylistID = 0;
 
 
             if (alSongGrid.Count > 0)
@@ -553,7 +553,7 @@ namespace virtualipod.UserControls
 
                 ipodGrid.DisplayLayout.Bands[0].Columns["ID"].Hidden = true;
 
-                if (tplid > 0)
+                if (uiPlaylistID > 0)
                 {
                     ipodGrid.DisplayLayout.Bands[0].Columns["PLID"].Hidden = true;
                     ipodGrid.DisplayLayout.Bands[0].Columns["PLNAME"].Hidden = true;
@@ -655,8 +655,8 @@ namespace virtualipod.UserControls
                     // are ignored.
                     if (tItem.Tag is uint)
                     {
-                        uint tplid = (uint)tItem.Tag;
-                        Mhyp p = mhbd.Database.GetPlaylistById(tplid);
+                        uint uiPlaylistID = (uint)tItem.Tag;
+                        Mhyp p = mhbd.Database.GetPlaylistById(uiPlaylistID);
 
                         if (p != null)
                         {
@@ -667,8 +667,8 @@ namespace virtualipod.UserControls
                                 // Every song of every selected source playlist is queued against
                                 // this pane's database, targeting the currently shown playlist.
                                 // Zero means none.
-                                Mhbd.SongTransferRequest str = new Mhbd.SongTransferRequest(tMhip.SongID, mhbd, _PlaylistID); 
-                                mhbdDest.TransferQueue.Enqueue(str);
+                                Mhbd.SongTransferRequest request = new Mhbd.SongTransferRequest(tMhip.SongID, mhbd, _PlaylistID); 
+                                mhbdDest.TransferQueue.Enqueue(request);
                             }
                         }
                     }
@@ -867,7 +867,7 @@ namespace virtualipod.UserControls
             }
 
 
-            string ss = "abcdefghijklmnopqrstuvwxyz1234567890";
+            string sSearchKeys = "abcdefghijklmnopqrstuvwxyz1234567890";
 
 
             // Digit keys report KeyCode names such as "D7". Dropping the "d" from two-character
@@ -875,7 +875,7 @@ namespace virtualipod.UserControls
             if (s.Length == 2) s = s.Replace("d", "");
 
 
-            if (ss.IndexOf(s) > -1 || s == "space")
+            if (sSearchKeys.IndexOf(s) > -1 || s == "space")
             {
                 // Keys typed within 1.5 s of each other build one prefix, for example "b", "e",
                 // "a" gives "bea". A longer pause starts a new prefix.
@@ -917,11 +917,11 @@ namespace virtualipod.UserControls
 
         private void pbRestore_Click(object sender, System.EventArgs e)
         {
-            // Holding Shift while clicking passes true for bFromDialog.
-            bool bFromDialog = ((ModifierKeys & Keys.Shift) != 0);
+            // Holding Shift while clicking restores from the master backup.
+            bool bFromMasterBackup = ((ModifierKeys & Keys.Shift) != 0);
 
 
-            if (Data.RestoreDatabase(GetDatabase(), _MainForm, bFromDialog) == true)
+            if (Data.RestoreDatabase(GetDatabase(), _MainForm, bFromMasterBackup) == true)
             {
                 Mhbd mhbd = GetDatabase();
                 // After a successful restore, the database is reopened from its path and marked
@@ -1123,19 +1123,19 @@ namespace virtualipod.UserControls
             string[] sFiles;
             System.IO.FileInfo fi;
 
-            foreach (string s in sFolders)
+            foreach (string sFolder in sFolders)
             {
-                sFiles = System.IO.Directory.GetFiles(s, "*.*");
+                sFiles = System.IO.Directory.GetFiles(sFolder, "*.*");
 
-                foreach (string ss in sFiles)
+                foreach (string sFile in sFiles)
                 {
                     // Any file in a music folder whose path is not a key of SongsByFile counts as
                     // unlinked, whatever its type.
-                    if (!mhbd.Database.SongsByFile.ContainsKey(ss))
+                    if (!mhbd.Database.SongsByFile.ContainsKey(sFile))
                     {
-                        alUnlinkedFiles.Add(ss);
+                        alUnlinkedFiles.Add(sFile);
 
-                        fi = new System.IO.FileInfo(ss);
+                        fi = new System.IO.FileInfo(sFile);
                         lUnlinkedFileSize += fi.Length;
                     }
                 }

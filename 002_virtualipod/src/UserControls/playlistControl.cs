@@ -371,12 +371,12 @@ namespace virtualipod.UserControls
 
             // The list is rebuilt from the database each time. This throws if GetDatabase returned
             // null, even though UpdateDiskInfo tolerates null.
-            ArrayList a = data.Database.Playlists;
+            ArrayList alPlaylists = data.Database.Playlists;
             lvPlaylists.Items.Clear();
 
-            if (a.Count > 0) {
+            if (alPlaylists.Count > 0) {
                 ArrayList keymap = new ArrayList();
-                foreach (garrolor.ipod.itunes.record.Mhyp lst in a) {
+                foreach (garrolor.ipod.itunes.record.Mhyp lst in alPlaylists) {
 
                     // Hidden playlists and the one titled with the device name are left out of the
                     // list.
@@ -389,18 +389,18 @@ namespace virtualipod.UserControls
                         keymap.Add(lst.PlaylistID);
                         // Every playlist uses image 1 and shows its song count, for example "Road
                         // Trip (12)".
-                        ListViewItem viewListPlaylists = new ListViewItem(lst.Title + " (" + lst.NumberOfSongs + ")", 1);
-                        viewListPlaylists.Tag = lst.PlaylistID;
-                        lvPlaylists.Items.Add(viewListPlaylists);
+                        ListViewItem lviPlaylist = new ListViewItem(lst.Title + " (" + lst.NumberOfSongs + ")", 1);
+                        lviPlaylist.Tag = lst.PlaylistID;
+                        lvPlaylists.Items.Add(lviPlaylist);
                     }
                 }
             }
 
             // The leading space places this item before letters under ascending sort. Its string
             // Tag is how the handlers tell it apart from the uint playlist ids.
-            ListViewItem viewListPlaylists2 = new ListViewItem(" Add New Playlist", 0);
-            viewListPlaylists2.Tag = "addnew";
-            lvPlaylists.Items.Add(viewListPlaylists2);
+            ListViewItem lviAddNew = new ListViewItem(" Add New Playlist", 0);
+            lviAddNew.Tag = "addnew";
+            lvPlaylists.Items.Add(lviAddNew);
         }
 
         private void lvPlaylists_DragEnter(object sender, System.Windows.Forms.DragEventArgs e) {
@@ -431,7 +431,7 @@ namespace virtualipod.UserControls
 
             if (oSource is UltraGrid) {
 
-                UltraGrid lv = (UltraGrid)oSource;
+                UltraGrid ug = (UltraGrid)oSource;
 
                 // With nothing selected, songs dropped from the grid go to a new playlist through
                 // the "Add New Playlist" item.
@@ -469,7 +469,7 @@ namespace virtualipod.UserControls
                     }
 
                     if (idPlaylist > 0)                
-                        _MainForm.QueueSongsFromSource(lv, data, idPlaylist);
+                        _MainForm.QueueSongsFromSource(ug, data, idPlaylist);
                 }
             }
             else {
@@ -539,10 +539,10 @@ namespace virtualipod.UserControls
 
         private void gvOptions_GroupViewItemSelected(object sender, System.EventArgs e)
         {
-            GroupView ktab = (GroupView)sender;
-            GroupViewItem ktabItem = ktab.GroupViewItems[ktab.SelectedItem];
+            GroupView gv = (GroupView)sender;
+            GroupViewItem gvSelected = gv.GroupViewItems[gv.SelectedItem];
 
-            if (ktabItem != null && ktabItem.Tag.ToString() == "songs" ) {
+            if (gvSelected != null && gvSelected.Tag.ToString() == "songs" ) {
                 // The song view is assumed to be the first control of the shared parent.
                 // PlaylistID 0 means all songs are shown.
                 ipodControl o = (ipodControl)this.Parent.Controls[0];
@@ -600,9 +600,9 @@ namespace virtualipod.UserControls
         /// </summary>
         private void pbRestore_Click(object sender, System.EventArgs e)
         {
-            // Holding Ctrl while clicking asks for a complete restore instead of the default one.
-            bool bCompleteRestore = ((ModifierKeys & Keys.Control) != Keys.None);
-            if (Data.RestoreDatabase(GetDatabase(), _MainForm, bCompleteRestore))
+            // Holding Ctrl while clicking restores from the master backup instead of the last one.
+            bool bFromMasterBackup = ((ModifierKeys & Keys.Control) != Keys.None);
+            if (Data.RestoreDatabase(GetDatabase(), _MainForm, bFromMasterBackup))
             {
                 garrolor.ipod.itunes.record.Mhbd db = GetDatabase();
                 // After a successful restore, the database is reloaded from its path and marked

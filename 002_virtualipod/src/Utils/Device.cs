@@ -76,7 +76,7 @@ namespace virtualipod.Utils
 			// attempt at multiple times to lock the volume
 			int idx;
 			bool bResult = false;
-			string sKey = "\\\\.\\" + sDrive.ToUpper();
+			string sVolume = "\\\\.\\" + sDrive.ToUpper();
 			const uint access = GENERIC_READ | GENERIC_WRITE;
 			const Int32 shareMode = FILE_SHARE_READ | FILE_SHARE_WRITE;
 			const Int32 creationDisposition = OPEN_EXISTING;
@@ -88,7 +88,7 @@ namespace virtualipod.Utils
 				byte[] lpOutBuf = new byte[0];
 				IntPtr lpOverlapped = IntPtr.Zero;
 
-				hFile = CreateFile(sKey, 
+				hFile = CreateFile(sVolume, 
 					access,
 					shareMode,
 					lpSecurityAttributes,
