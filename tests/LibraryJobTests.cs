@@ -9,7 +9,7 @@ using Sd = garrolor.ipod.itunes.itunessd;
 namespace tests
 {
 	/// <summary>
-	/// One test for each job the program asks of the library (L1 to L8).
+	/// One test for each job the program asks of the library.
 	/// </summary>
 	public class LibraryJobTests
 	{
